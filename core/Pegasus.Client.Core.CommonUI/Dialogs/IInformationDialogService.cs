@@ -1,0 +1,9 @@
+namespace Pegasus.Client.Core.CommonUI.Dialogs
+{
+    /// <summary>
+    /// Information dialogs of the shell.
+    /// </summary>
+    public interface IInformationDialogService
+    {
+    }
+}

@@ -1,0 +1,79 @@
+// Stand-in for Prism (not served here): the key/value logic shared by NavigationParameters and DialogParameters.
+using System;
+using System.Collections.Generic;
+
+namespace Prism.Common
+{
+    /// <summary>
+    /// Ordered string-keyed values with typed look-ups; keys are unique and compared ordinally.
+    /// </summary>
+    internal sealed class ParameterStore
+    {
+        private readonly List<KeyValuePair<string, object>> _entries = new List<KeyValuePair<string, object>>();
+
+        public int Count => _entries.Count;
+
+        public IEnumerable<string> Keys => _entries.ConvertAll(e => e.Key);
+
+        public IEnumerable<KeyValuePair<string, object>> Entries => _entries;
+
+        public void Add(string key, object value)
+        {
+            if (key == null)
+            {
+                throw new ArgumentNullException(nameof(key));
+            }
+
+            if (IndexOf(key) >= 0)
+            {
+                throw new ArgumentException($"A parameter named '{key}' already exists.", nameof(key));
+            }
+
+            _entries.Add(new KeyValuePair<string, object>(key, value));
+        }
+
+        public bool ContainsKey(string key)
+        {
+            return IndexOf(key) >= 0;
+        }
+
+        /// <summary>The value of <paramref name="key"/>, or null when absent.</summary>
+        public object Get(string key)
+        {
+            int index = IndexOf(key);
+            return index >= 0 ? _entries[index].Value : null;
+        }
+
+        /// <summary>
+        /// True with the value when the key is present and its value is a T (a null value gives
+        /// default); false with default otherwise.
+        /// </summary>
+        public bool TryGetValue<T>(string key, out T value)
+        {
+            int index = IndexOf(key);
+            if (index >= 0)
+            {
+                object stored = _entries[index].Value;
+                if (stored == null)
+                {
+                    value = default;
+                    return true;
+                }
+
+                if (stored is T typed)
+                {
+                    value = typed;
+                    return true;
+                }
+            }
+
+            value = default;
+            return false;
+        }
+
+        private int IndexOf(string key)
+        {
+            return _entries.FindIndex(e => string.Equals(e.Key, key, StringComparison.Ordinal));
+        }
+    }
+}
