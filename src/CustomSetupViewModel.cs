@@ -964,10 +964,11 @@ namespace Pegasus.Client.Modules.CustomMethod
 
             var customMethodParametersInfo = method.Method;
             string newMethodName = customMethodParametersInfo.MethodName;
+            bool isOverwrite;
 
             if (newMethodName.Length > 50) // File/GroupData limits the name length to 50 characters.
             {
-                if (!ShowOverwriteDialog(customMethodParametersInfo.MethodName, out newMethodName, out var isOverwrite))
+                if (!ShowOverwriteDialog(customMethodParametersInfo.MethodName, out newMethodName, out isOverwrite))
                 {
                     return;
                 }

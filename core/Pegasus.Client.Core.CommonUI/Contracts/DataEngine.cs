@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DataStorage.SharedObjects;
-using Pegasus.Common.Contracts.Instrument.TransferObjects;
 
 namespace Pegasus.Common.Contracts.DataEngine
 {
@@ -33,33 +32,5 @@ namespace Pegasus.Common.Contracts.DataEngine
         public string ApplicationSubType { get; set; }
 
         public DateTime CreationDate { get; set; }
-    }
-
-    /// <summary>
-    /// Client of the data engine. Custom-method requests are answered by events
-    /// (ICustomMethodQueryEvent, IAddOrUpdateCustomMethodEvent); experiments are read directly.
-    /// </summary>
-    public interface IDataEngineClient
-    {
-        /// <summary>
-        /// Whether the data service answers.
-        /// </summary>
-        bool IsServiceRunning();
-
-        void QueryCustomMethods();
-
-        void AddOrUpdateCustomMethod(CustomMethodData data);
-
-        void DeleteCustomMethod(CustomMethodData data);
-
-        List<Experiment> GetExperiments();
-
-        List<MeasurementTO> GetMeasurements(Guid experimentId);
-
-        /// <summary>
-        /// Stores a finished measurement as part of an experiment, storing the experiment first
-        /// when it is new.
-        /// </summary>
-        void AddMeasurement(Experiment experiment, MeasurementTO measurement);
     }
 }

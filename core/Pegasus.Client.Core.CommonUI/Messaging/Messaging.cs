@@ -11,6 +11,34 @@ using SecurityInterfaces;
 namespace Pegasus.Client.Core.Messaging
 {
     /// <summary>
+    /// Client of the data engine. Custom-method requests are answered by events
+    /// (ICustomMethodQueryEvent, IAddOrUpdateCustomMethodEvent); experiments are read directly.
+    /// </summary>
+    public interface IDataEngineClient
+    {
+        /// <summary>
+        /// Whether the data service answers.
+        /// </summary>
+        bool IsServiceRunning();
+
+        void QueryCustomMethods();
+
+        void AddOrUpdateCustomMethod(CustomMethodData data);
+
+        void DeleteCustomMethod(CustomMethodData data);
+
+        List<Experiment> GetExperiments();
+
+        List<MeasurementTO> GetMeasurements(Guid experimentId);
+
+        /// <summary>
+        /// Stores a finished measurement as part of an experiment, storing the experiment first
+        /// when it is new.
+        /// </summary>
+        void AddMeasurement(Experiment experiment, MeasurementTO measurement);
+    }
+
+    /// <summary>
     /// Client of the measure engine that drives the spectrophotometer. Each finished measurement is
     /// published as a MeasurementReceivedEvent.
     /// </summary>
