@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Pegasus.Client.Core.CommonUI.PlotHelper.CustomUtility;
+using Pegasus.Client.Core.CommonUI.PlotHelper;
 using Pegasus.Client.Core.Infrastructure;
 using Pegasus.Client.Core.Resources.Localization;
 using Pegasus.Client.Modules.CustomMethod.Properties;

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Linq;
 using DataStorage.SharedObjects;
 using DataStorage.SharedObjects_S;
-using Pegasus.Client.Core.CommonUI.PlotHelper.CustomUtility;
+using Pegasus.Client.Core.CommonUI.PlotHelper;
 
 namespace Pegasus.Client.Modules.CustomMethod
 {
