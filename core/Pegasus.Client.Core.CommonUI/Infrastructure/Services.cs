@@ -10,9 +10,23 @@ namespace Pegasus.Client.Core.Infrastructure.Services
     }
 
     /// <summary>
+    /// The shell's file dialog service (nothing asks it for anything yet).
+    /// </summary>
+    public class FileDialogService : IFileDialogService
+    {
+    }
+
+    /// <summary>
     /// Dispatching to the UI thread.
     /// </summary>
     public interface IDispatcherService
+    {
+    }
+
+    /// <summary>
+    /// The shell's dispatcher service (nothing asks it for anything yet).
+    /// </summary>
+    public class DispatcherService : IDispatcherService
     {
     }
 
