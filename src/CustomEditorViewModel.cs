@@ -1480,6 +1480,7 @@ namespace Pegasus.Client.Modules.CustomMethod
 
                 MethodGroupDataId = methodInfo.MethodGroupDataId;
                 IsEditableOperation = true;
+                SignCommand.RaiseCanExecuteChanged();
                 MethodName = methodInfo.MethodName;
                 MethodDescription = methodInfo.MethodDescription;
 

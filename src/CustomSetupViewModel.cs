@@ -584,7 +584,8 @@ namespace Pegasus.Client.Modules.CustomMethod
                 ExportMethodCommand.RaiseCanExecuteChanged();
                 DeleteMethodCommand.RaiseCanExecuteChanged();
                 ImportMethodCommand.RaiseCanExecuteChanged();
-                ExportMethodCommand.RaiseCanExecuteChanged();
+                VerifyMethodCommand.RaiseCanExecuteChanged();
+                SignCommand.RaiseCanExecuteChanged();
 
                 RunMethodCommand.RaiseCanExecuteChanged();
 
