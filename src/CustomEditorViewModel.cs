@@ -1336,10 +1336,8 @@ namespace Pegasus.Client.Modules.CustomMethod
 
         private void SignData(Guid MethodId, string Signer, string Reason)
         {
-            SignatureEngineClient.SignCustomMethod(MethodId, Signer, Reason);
-            // The subscription is made after SignCustomMethod is called. A signed event published
-            // before this line runs is not received by this handler.
             _eventAggregator.GetEvent<PubSubEvent<ICustomMethodSignedEvent>>().Subscribe(Handle);
+            SignatureEngineClient.SignCustomMethod(MethodId, Signer, Reason);
         }
 
         private void Handle(ICustomMethodSignedEvent message)

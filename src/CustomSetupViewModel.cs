@@ -1698,9 +1698,8 @@ namespace Pegasus.Client.Modules.CustomMethod
         /// </summary>
         private void VerifyMethod()
         {
-            SignatureEngineClient.VerifyCustomMethod(SelectedMethod.Method.MethodGroupDataId);
-
             _eventAggregator.GetEvent<PubSubEvent<ICustomMethodVerifiedEvent>>().Subscribe(Handle);
+            SignatureEngineClient.VerifyCustomMethod(SelectedMethod.Method.MethodGroupDataId);
         }
 
         /// <summary>

@@ -718,9 +718,8 @@ namespace Pegasus.Client.Modules.CustomMethod
         /// </summary>
         private void SignData(Guid MethodId, string Signer, string Reason)
         {
-            SignatureEngineClient.SignCustomMethod(MethodId, Signer, Reason);
-
             _eventAggregator.GetEvent<PubSubEvent<ICustomMethodSignedEvent>>().Subscribe(Handle);
+            SignatureEngineClient.SignCustomMethod(MethodId, Signer, Reason);
 
         }
         /// <summary>

@@ -10,6 +10,7 @@ using Pegasus.Client.Stubs;
 using Pegasus.Common.Contracts.Instrument;
 using Prism.Events;
 using Prism.Regions;
+using Prism.Services.Dialogs;
 using Unity;
 
 namespace Pegasus.Client
