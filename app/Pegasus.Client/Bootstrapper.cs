@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using CommonServiceLocator;
 using NanoDropOne.Clients.Core.Interfaces.Security;
@@ -34,7 +35,7 @@ namespace Pegasus.Client
             container.RegisterSingleton<IRegionManager, RegionManager>();
             container.RegisterSingleton<IDialogService, DialogService>();
             container.RegisterInstance<IDataEngineClient>(dataEngine);
-            container.RegisterInstance<IMeasureEngineClient>(new MeasureEngineClient(eventAggregator, dataEngine));
+            container.RegisterInstance<IMeasureEngineClient>(new MeasureEngineClient(eventAggregator, dataEngine, TimeSpan.FromMilliseconds(settings.MeasurementTimeMs)));
             container.RegisterInstance<ISignatureEngineClient>(new SignatureEngineClient(eventAggregator, dataEngine, settings.SignatureKey, dataFolder));
             container.RegisterInstance<ISecurityService>(securityService);
             container.RegisterInstance<IInstrumentConfigClient>(new InstrumentConfigClient(settings.UseCuvette ? MeasurementLocation.Cuvette : MeasurementLocation.Pedestal));

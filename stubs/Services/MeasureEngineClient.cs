@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using DataStorage.SharedObjects;
 using Pegasus.Client.Core.Infrastructure;
 using Pegasus.Client.Core.Messaging;
@@ -49,8 +50,15 @@ namespace Pegasus.Client.Stubs
         private Guid? _runMethodId;
         private int _sampleCount;
 
-        public MeasureEngineClient(IEventAggregator eventAggregator, IDataEngineClient dataEngine)
+        private readonly TimeSpan _measurementTime;
+
+        /// <summary>
+        /// With a measurement time, each measurement is delivered from the background once that time
+        /// has passed, as the instrument would; without one, before the start call returns.
+        /// </summary>
+        public MeasureEngineClient(IEventAggregator eventAggregator, IDataEngineClient dataEngine, TimeSpan measurementTime = default)
         {
+            _measurementTime = measurementTime;
             _eventAggregator = eventAggregator ?? throw new ArgumentNullException(nameof(eventAggregator));
             _dataEngine = dataEngine ?? throw new ArgumentNullException(nameof(dataEngine));
         }
@@ -140,9 +148,20 @@ namespace Pegasus.Client.Stubs
         }
 
         /// <summary>
-        /// Stores the measurement, then publishes it.
+        /// Stores the measurement, then publishes it: at once, or once the measurement time has passed.
         /// </summary>
         private void Deliver(Experiment experiment, MeasurementTO measurement)
+        {
+            if (_measurementTime > TimeSpan.Zero)
+            {
+                Task.Delay(_measurementTime).ContinueWith(_ => StoreAndPublish(experiment, measurement));
+                return;
+            }
+
+            StoreAndPublish(experiment, measurement);
+        }
+
+        private void StoreAndPublish(Experiment experiment, MeasurementTO measurement)
         {
             _dataEngine.AddMeasurement(experiment, measurement);
             _eventAggregator.GetEvent<MeasurementReceivedEvent>().Publish(measurement);
