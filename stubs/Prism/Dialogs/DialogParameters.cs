@@ -1,5 +1,4 @@
 // Stand-in for Prism (not served here): the dialog parameters and results of Prism.Services.Dialogs.
-using System.Collections;
 using System.Collections.Generic;
 using Prism.Common;
 
@@ -32,51 +31,8 @@ namespace Prism.Services.Dialogs
     /// <summary>
     /// The usual <see cref="IDialogParameters"/>; usable with a collection initializer.
     /// </summary>
-    public class DialogParameters : IDialogParameters, IEnumerable<KeyValuePair<string, object>>
+    public class DialogParameters : ParametersBase, IDialogParameters
     {
-        private readonly ParameterStore _store = new ParameterStore();
-
-        /// <inheritdoc/>
-        public int Count => _store.Count;
-
-        /// <inheritdoc/>
-        public IEnumerable<string> Keys => _store.Keys;
-
-        /// <inheritdoc/>
-        public void Add(string key, object value)
-        {
-            _store.Add(key, value);
-        }
-
-        /// <inheritdoc/>
-        public bool ContainsKey(string key)
-        {
-            return _store.ContainsKey(key);
-        }
-
-        /// <inheritdoc/>
-        public T GetValue<T>(string key)
-        {
-            _store.TryGetValue(key, out T value);
-            return value;
-        }
-
-        /// <inheritdoc/>
-        public bool TryGetValue<T>(string key, out T value)
-        {
-            return _store.TryGetValue(key, out value);
-        }
-
-        /// <inheritdoc/>
-        public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
-        {
-            return _store.Entries.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
     }
 
     /// <summary>

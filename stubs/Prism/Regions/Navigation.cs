@@ -1,7 +1,5 @@
 // Stand-in for Prism (not served here): the navigation types of Prism.Regions.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using Prism.Common;
 
 namespace Prism.Regions
@@ -9,50 +7,8 @@ namespace Prism.Regions
     /// <summary>
     /// Values passed along with a navigation request; usable with a collection initializer.
     /// </summary>
-    public class NavigationParameters : IEnumerable<KeyValuePair<string, object>>
+    public class NavigationParameters : ParametersBase
     {
-        private readonly ParameterStore _store = new ParameterStore();
-
-        /// <summary>The value of <paramref name="key"/>, or null when absent.</summary>
-        public object this[string key] => _store.Get(key);
-
-        /// <summary>The number of parameters.</summary>
-        public int Count => _store.Count;
-
-        /// <summary>The parameter names, in the order added.</summary>
-        public IEnumerable<string> Keys => _store.Keys;
-
-        /// <summary>Adds a parameter; a key may be added only once.</summary>
-        public void Add(string key, object value)
-        {
-            _store.Add(key, value);
-        }
-
-        /// <summary>Answers whether a parameter named <paramref name="key"/> exists.</summary>
-        public bool ContainsKey(string key)
-        {
-            return _store.ContainsKey(key);
-        }
-
-        /// <summary>
-        /// True with the value when <paramref name="key"/> is present and holds a T or null;
-        /// false with default otherwise.
-        /// </summary>
-        public bool TryGetValue<T>(string key, out T value)
-        {
-            return _store.TryGetValue(key, out value);
-        }
-
-        /// <inheritdoc/>
-        public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
-        {
-            return _store.Entries.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
     }
 
     /// <summary>

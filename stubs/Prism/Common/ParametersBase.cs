@@ -1,13 +1,15 @@
 // Stand-in for Prism (not served here): the key/value logic shared by NavigationParameters and DialogParameters.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 namespace Prism.Common
 {
     /// <summary>
     /// Ordered string-keyed values with typed look-ups; keys are unique and compared ordinally.
+    /// Usable with a collection initializer.
     /// </summary>
-    internal sealed class ParameterStore
+    public abstract class ParametersBase : IEnumerable<KeyValuePair<string, object>>
     {
         private readonly List<KeyValuePair<string, object>> _entries = new List<KeyValuePair<string, object>>();
 
@@ -15,7 +17,15 @@ namespace Prism.Common
 
         public IEnumerable<string> Keys => _entries.ConvertAll(e => e.Key);
 
-        public IEnumerable<KeyValuePair<string, object>> Entries => _entries;
+        /// <summary>The value of <paramref name="key"/>, or null when absent.</summary>
+        public object this[string key]
+        {
+            get
+            {
+                int index = IndexOf(key);
+                return index >= 0 ? _entries[index].Value : null;
+            }
+        }
 
         public void Add(string key, object value)
         {
@@ -37,11 +47,11 @@ namespace Prism.Common
             return IndexOf(key) >= 0;
         }
 
-        /// <summary>The value of <paramref name="key"/>, or null when absent.</summary>
-        public object Get(string key)
+        /// <summary>The value of <paramref name="key"/> as a T, or default when absent or not a T.</summary>
+        public T GetValue<T>(string key)
         {
-            int index = IndexOf(key);
-            return index >= 0 ? _entries[index].Value : null;
+            TryGetValue(key, out T value);
+            return value;
         }
 
         /// <summary>
@@ -69,6 +79,16 @@ namespace Prism.Common
 
             value = default;
             return false;
+        }
+
+        public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
+        {
+            return _entries.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
 
         private int IndexOf(string key)
