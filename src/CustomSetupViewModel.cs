@@ -275,6 +275,7 @@ namespace Pegasus.Client.Modules.CustomMethod
         {
             _signContext["MethodId"] = SelectedMethod.Method.MethodGroupDataId;
             _signContext["CustomMethod"] = SelectedMethod;
+            _signContext["Operation"] = string.Empty;
 
             ShowSignDialogAndReturn();
         }
@@ -359,7 +360,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                 _isMethodListEmpty = LoadedCustomMethods == null || LoadedCustomMethods.Count == 0;
                 RaisePropertyChanged(nameof(IsMethodListEmpty));
 
-                if (LoadedCustomMethods.Count > 0)
+                if (LoadedCustomMethods.Count > 0 && SelectedMethod?.Method.MethodGroupDataId != _SelectedGuid)
                 {
                     SelectedMethod = LoadedCustomMethods.OrderBy(x => x.Method.MethodName).ToList()[0];
                 }
@@ -961,8 +962,6 @@ namespace Pegasus.Client.Modules.CustomMethod
         /// <param name="method">The method.</param>
         private void SaveMethodToDB(CustomMethodData method)
         {
-            _eventAggregator.GetEvent<PubSubEvent<IAddOrUpdateCustomMethodEvent>>().Subscribe(HandleCustomMethodImported);
-
             var customMethodParametersInfo = method.Method;
             string newMethodName = customMethodParametersInfo.MethodName;
             bool isOverwrite;
@@ -1024,6 +1023,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                     break;
             }
             _signContext["MethodId"] = customMethodParametersInfo.MethodGroupDataId;
+            _eventAggregator.GetEvent<PubSubEvent<IAddOrUpdateCustomMethodEvent>>().Subscribe(HandleCustomMethodImported);
             DataEngineClient.AddOrUpdateCustomMethod(method);
         }
 
@@ -1123,6 +1123,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             if (!GlobalSettings.HasNoSecurity && GlobalSettings.SecurityService.GetBooleanPolicyValue("options ForceSignExporting"))
             {
                 ShowSignDialogAndReturn("Export");
+                return;
             }
 
             if (GlobalSettings.HasNoSecurity || !GlobalSettings.HasNoSecurity && !GlobalSettings.SecurityService.GetBooleanPolicyValue("options ForceSignCustomMethod"))

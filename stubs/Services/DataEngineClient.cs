@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Pegasus.Client.Core.Messaging;
 using Pegasus.Common.Contracts.DataEngine;
 using Pegasus.Common.Contracts.Instrument.TransferObjects;
@@ -15,7 +16,8 @@ namespace Pegasus.Client.Stubs
     /// <summary>
     /// Data engine stand-in. Everything is kept in <see cref="FileName"/> in the folder given to the
     /// constructor: loaded on start, saved on each change. Callers get copies, never the stored objects.
-    /// Replies are published synchronously on the caller's thread.
+    /// Replies are published synchronously on the caller's thread, but for the delete's, which
+    /// arrives after the call has returned, as a server's would.
     /// </summary>
     public class DataEngineClient : IDataEngineClient
     {
@@ -118,7 +120,9 @@ namespace Pegasus.Client.Stubs
         }
 
         /// <summary>
-        /// Deletes the method with data.Method.MethodGroupDataId, then publishes a fresh query event.
+        /// Deletes the method with data.Method.MethodGroupDataId, then publishes a fresh query event:
+        /// posted to the current SynchronizationContext where there is one, so the caller's work
+        /// after the call runs first; synchronously where there is none.
         /// </summary>
         public void DeleteCustomMethod(CustomMethodData data)
         {
@@ -128,7 +132,15 @@ namespace Pegasus.Client.Stubs
                 Change(store => store.Methods.RemoveAll(m => m.Method.MethodGroupDataId == id));
             }
 
-            QueryCustomMethods();
+            SynchronizationContext context = SynchronizationContext.Current;
+            if (context == null)
+            {
+                QueryCustomMethods();
+            }
+            else
+            {
+                context.Post(_ => QueryCustomMethods(), null);
+            }
         }
 
         /// <summary>
