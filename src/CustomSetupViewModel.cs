@@ -299,7 +299,7 @@ namespace Pegasus.Client.Modules.CustomMethod
 
 
                     string message1 =
-                        string.Format($@"Custom method ""{SelectedMethod.Method.MethodName}"" was signed.");
+                        $@"Custom method ""{SelectedMethod.Method.MethodName}"" was signed.";
                     List<string> msgs = new List<string> { message1, message.Reason, "" };
                     GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.CustomMethodSigned,
                         AuditEventCategory.Signature, AuditEventSeverity.Success,
@@ -310,7 +310,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             catch (Exception)
             {
                 string errorMessage =
-                        string.Format($@"Custom method {SelectedMethod.Method.MethodName}.");
+                        $@"Custom method {SelectedMethod.Method.MethodName}.";
                 List<string> msgs = new List<string> { errorMessage, message.Reason, "" };
                 GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.CustomMethodSigningFailed,
                     AuditEventCategory.Signature, AuditEventSeverity.Success,
@@ -388,7 +388,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                                                                   (List<SignatureEntry>)_signContext["Signatures"]);
             }
 
-            var message = string.Format($@"Custom method ""{((CustomMethodData)_signContext["CustomMethod"]).Method.MethodName}"" was imported.");
+            var message = $@"Custom method ""{((CustomMethodData)_signContext["CustomMethod"]).Method.MethodName}"" was imported.";
             List<string> msgs = new List<string> { message, "", "" };
             GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.CustomMethodSigned, AuditEventCategory.CustomMethodManagement, AuditEventSeverity.Success,
                 msgs, "", Guid.NewGuid(),
@@ -1241,8 +1241,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             };
 
             var message =
-                string.Format(
-                    $@"Custom method ""{((CustomMethodData)_signContext["CustomMethod"]).Method.MethodName}"" was exported.");
+                $@"Custom method ""{((CustomMethodData)_signContext["CustomMethod"]).Method.MethodName}"" was exported.";
             List<string> msgs = new List<string> { message, "", "" };
             GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.CustomMethodSigned,
                 AuditEventCategory.CustomMethodManagement, AuditEventSeverity.Success,
@@ -1504,8 +1503,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                 if (result.Result == ButtonResult.Cancel)
                 {
                     var message =
-                        string.Format(
-                            $@"The signature for custom method ""{SelectedMethod.Method.MethodName}"" is cancelled.");
+                        $@"The signature for custom method ""{SelectedMethod.Method.MethodName}"" is cancelled.";
                     List<string> msgs = new List<string> { message, "", "" };
                     GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.CustomMethodSigned,
                         AuditEventCategory.Signature, AuditEventSeverity.Success,
@@ -1558,8 +1556,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                 });
 
                 var strMessage =
-                    string.Format(
-                        $@"Custom method ""{methodName}"" was signed.");
+                    $@"Custom method ""{methodName}"" was signed.";
                 List<string> msgs = new List<string> { strMessage, message.Reason, "" };
                 GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.CustomMethodSigned,
                     AuditEventCategory.Signature, AuditEventSeverity.Success,
