@@ -261,6 +261,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                 _isValid = value;
                 RaisePropertyChanged(nameof(IsValid));
                 SaveCommand.RaiseCanExecuteChanged();
+                SaveAsCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -298,7 +299,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                 bool methodNameUnique = CheckUniqueMethodName(testMethod.MethodGroupDataId.ToString("D"), testMethod.MethodName);
                 if (!methodNameUnique)
                 {
-                    _methodValidTooltip = _methodValidTooltip + "\r\n  - " + "\"" + testMethod.MethodName + "\"" + " " + Pegasus.Client.Core.Resources.Localization.Strings.MethodNameAlreadyExist;
+                    _methodValidTooltip = (_isValid ? Pegasus.Client.Core.Resources.Localization.Strings.MethodInvalid : _methodValidTooltip) + "\r\n  - " + "\"" + testMethod.MethodName + "\"" + " " + Pegasus.Client.Core.Resources.Localization.Strings.MethodNameAlreadyExist;
                     _isValid = false;
                 }
 
@@ -315,6 +316,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                 RaisePropertyChanged(nameof(MethodValidTooltip));
                 RaisePropertyChanged(nameof(SettingsError));
                 SaveCommand.RaiseCanExecuteChanged();   // force command to re-evaluate
+                SaveAsCommand.RaiseCanExecuteChanged();
             }
             catch (Exception ex)
             {
@@ -810,8 +812,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             {
                 if (SetProperty(ref _resultUnits, value))
                 {
-                    // MolecularWeightRequired is recomputed here through MethodValidation, but
-                    // UseExtCoeff changes do not recompute it.
+                    // MolecularWeightRequired is recomputed here through MethodValidation.
                     MolecularWeightRequired = MethodValidation.IsMolecularWeightRequired(_resultUnits, _extCoeffUnits, _userFactorUnits, _useExtCoeff);
                     ValidateMethod();
                 }
@@ -996,6 +997,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                     // UseUserFactor's own validation is skipped and only a notification is raised.
                     _useUserFactor = !_useExtCoeff;
                     RaisePropertyChanged(nameof(UseUserFactor));
+                    MolecularWeightRequired = MethodValidation.IsMolecularWeightRequired(_resultUnits, _extCoeffUnits, _userFactorUnits, _useExtCoeff);
                     ValidateMethod();
                 }
             }
@@ -1328,7 +1330,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             }
             else if (result.Result == ButtonResult.Cancel)
             {
-                string message = string.Format("The signature for custom method " + "\"" + curMethodName + "\" is cancelled.");
+                string message = "The signature for custom method " + "\"" + curMethodName + "\" is cancelled.";
                 List<string> auditDetail = new List<string> { message, "", "" };
                 Pegasus.Client.Core.Infrastructure.GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.DataModification, AuditEventCategory.SecurityConfiguration, AuditEventSeverity.Informational, auditDetail, "", Guid.NewGuid(), "Signature");
             }
@@ -1354,14 +1356,14 @@ namespace Pegasus.Client.Modules.CustomMethod
                         ShowCustomView();
                     });
 
-                    var auditEventMessage = string.Format("Custom method \"" + curMethodName + "\" was signed.");
+                    var auditEventMessage = "Custom method \"" + curMethodName + "\" was signed.";
                     var auditDetail = new List<string> { auditEventMessage, message.Reason, "" };
                     Pegasus.Client.Core.Infrastructure.GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.CustomMethodSigned, AuditEventCategory.SecurityConfiguration, AuditEventSeverity.Informational, auditDetail, "", Guid.NewGuid(), "Signature");
                 }
             }
             catch (Exception)
             {
-                var messageToShow = string.Format("Custom method " + curMethodName + ".");
+                var messageToShow = "Custom method " + curMethodName + ".";
                 var auditDetail = new List<string> { messageToShow, message.Reason, "" };
                 Pegasus.Client.Core.Infrastructure.GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.SigningFailure, AuditEventCategory.SecurityConfiguration, AuditEventSeverity.Informational, auditDetail, "", Guid.NewGuid(), "Signature");
             }

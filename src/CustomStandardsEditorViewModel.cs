@@ -169,7 +169,14 @@ namespace Pegasus.Client.Modules.CustomMethod
             IsEditableOperation = false;
             DisplayInfoCommand = new DelegateCommand<string>(DisplayInfo);
             TemplateHeaderViewModel.GoBackCommand = new DelegateCommand<string>(ShowCustomView);
-
+            // Each standard row added to the list validates the method when its values change.
+            _standardList.CollectionChanged += (sender, e) =>
+            {
+                foreach (StandardDisplayInfo row in e.NewItems ?? Array.Empty<StandardDisplayInfo>())
+                {
+                    row.PropertyChanged += (s, args) => ValidateMethod();
+                }
+            };
 
             // Runs ResetToDefault, so a fresh instance already has eight empty standard rows and a
             // validation result.
@@ -403,6 +410,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                 _isValid = value;
                 RaisePropertyChanged(nameof(IsValid));
                 SaveCommand.RaiseCanExecuteChanged();
+                SaveAsCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -455,7 +463,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                 if (!CheckUniqueMethodName(calcMethodInfo.MethodGroupDataId.ToString("D"), calcMethodInfo.MethodName))
                 {
                     // Each problem is appended on its own line, prefixed with "  - ".
-                    _methodValidTooltip = _methodValidTooltip + "\r\n  - \"" + calcMethodInfo.MethodName + "\" " + Strings.MethodNameAlreadyExist;
+                    _methodValidTooltip = (_isValid ? Strings.MethodInvalid : _methodValidTooltip) + "\r\n  - \"" + calcMethodInfo.MethodName + "\" " + Strings.MethodNameAlreadyExist;
                     _isValid = false;
                 }
 
@@ -470,6 +478,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                 RaisePropertyChanged(nameof(SettingsError));
 
                 SaveCommand.RaiseCanExecuteChanged();
+                SaveAsCommand.RaiseCanExecuteChanged();
             }
             catch (Exception ex)
             {
@@ -699,7 +708,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             }
             else if (result.Result == ButtonResult.Cancel)
             {
-                var event_Desc1 = string.Format($@"The signature for custom method ""{curMethodName}"" is cancelled.");
+                var event_Desc1 = $@"The signature for custom method ""{curMethodName}"" is cancelled.";
                 var descList = new List<string> { event_Desc1, "", "" };
                 GlobalSettings.SecurityService.AddAuditEvent(
                     AuditEventId.CustomMethodWasRecorded, //event_Id
@@ -739,7 +748,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                         ShowCustomView();
                     })).RunOnUI();
 
-                    var event_Desc1 = string.Format($@"Custom method ""{curMethodName}"" was signed.");
+                    var event_Desc1 = $@"Custom method ""{curMethodName}"" was signed.";
                     var descList = new List<string> { event_Desc1, message.Reason, "" };
                     GlobalSettings.SecurityService.AddAuditEvent(
                         AuditEventId.CustomMethodWasSigned, //event_Id
@@ -753,7 +762,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             }
             catch (Exception)
             {
-                var event_Desc1 = string.Format($@"Custom method " + curMethodName + ".");
+                var event_Desc1 = $@"Custom method " + curMethodName + ".";
                 var descList = new List<string> { event_Desc1, message.Reason, "" };
                 GlobalSettings.SecurityService.AddAuditEvent(
                     AuditEventId.CustomMethodSigningFailed, //event_Id
@@ -1506,14 +1515,14 @@ namespace Pegasus.Client.Modules.CustomMethod
                 return _selectedResultUnitsIndex;
             }
 
-            // Writes _resultUnits directly instead of going through ResultUnits. The header is
-            // refreshed only when ResultUnits itself is set.
+            // Writes _resultUnits directly instead of going through ResultUnits.
             set
             {
                 if (SetProperty(ref _selectedResultUnitsIndex, value))
                 {
                     _resultUnits = (CustomMethodUnitsEnum)_selectedResultUnitsIndex;
                     ValidateMethod();
+                    RaisePropertyChanged("StandardConcHeader");
                 }
             }
         }
@@ -1624,8 +1633,8 @@ namespace Pegasus.Client.Modules.CustomMethod
         }
 
         /// <summary>
-        /// Row edits inside the collection do not pass through this setter and do not trigger
-        /// validation.
+        /// Row edits inside the collection do not pass through this setter; each row validates
+        /// the method itself (see the constructor).
         /// </summary>
         public ObservableCollection<StandardDisplayInfo> StandardList
         {

@@ -35,6 +35,13 @@ namespace Pegasus.Tests
             Assert.False(MethodValidation.ValidateCustomMethod(tooFewStandards, out tooltip));
             Assert.Contains(string.Format(Strings.strNeedMinNumStandards, 4) + ": " + Strings.strThirdOrderPoly, tooltip);
             Assert.Contains(Strings.strDuplicateStdConcentration + ": 1", tooltip);
+
+            // Every unit the editors list falls in the same molarity or weight group for the
+            // validator as for the formula editor.
+            for (var unit = CustomMethodUnitsEnum.M; unit <= CustomMethodUnitsEnum.IU; unit++)
+            {
+                Assert.Equal(CustomEditorViewModel.GetUnitGroupType(unit), MethodValidation.GetUnitGroupType(unit));
+            }
         }
 
         [Theory]
@@ -111,14 +118,13 @@ namespace Pegasus.Tests
             using var host = new TestHost();
             var editor = host.Resolve<CustomStandardsEditorViewModel>();
             editor.ExistingMethodDic = new Dictionary<string, string>();
+            editor.MethodName = "BSA curve";
             editor.StandardList[0].StandardConc = "1";
             editor.StandardList[1].StandardConc = "1";
-            editor.MethodName = "BSA";
             Assert.False(editor.IsValid);
             Assert.Contains(Strings.strDuplicateStdConcentration, editor.SettingsError);
 
             editor.StandardList[1].StandardConc = "2";
-            editor.MethodName = "BSA curve";
             Assert.True(editor.IsValid, editor.MethodValidTooltip);
             editor.SaveCommand.Execute();
 

@@ -76,14 +76,6 @@ namespace Pegasus.Client.Stubs
                     kind = Kind.Molar;
                     scale = 1e-9;
                     break;
-                case CustomMethodUnitsEnum.pM:
-                    kind = Kind.Molar;
-                    scale = 1e-12;
-                    break;
-                case CustomMethodUnitsEnum.fM:
-                    kind = Kind.Molar;
-                    scale = 1e-15;
-                    break;
                 case CustomMethodUnitsEnum.g_l:
                 case CustomMethodUnitsEnum.mg_ml:
                 case CustomMethodUnitsEnum.µg_µl:

@@ -8,16 +8,19 @@ namespace DataStorage.SharedObjects
 {
     /// <summary>
     /// Units of a custom method's result, factor or extinction coefficient. The order is the order
-    /// of the unit lists in the editors, whose selected index is cast to this enum.
+    /// of the unit lists in the editors, whose selected index is cast to this enum. MethodValidation's
+    /// molar units pM and fM are the entries listed as "moles/l" and "pmole/μl".
     /// </summary>
     public enum CustomMethodUnitsEnum
     {
         M = 0,
         moles_l = 1,
+        pM = moles_l,
         mM = 2,
         uM = 3,
         Micromole = uM,
         pmole_µl = 4,
+        fM = pmole_µl,
         nM = 5,
         g_l = 6,
         mg_l = 7,
@@ -30,9 +33,7 @@ namespace DataStorage.SharedObjects
         Concentration = ng_µl,
         ng_nl = 14,
         Percent = 15,
-        IU = 16,
-        pM = 17,
-        fM = 18
+        IU = 16
     }
 
     /// <summary>

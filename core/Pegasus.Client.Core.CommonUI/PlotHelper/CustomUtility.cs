@@ -8,13 +8,13 @@ namespace Pegasus.Client.Core.CommonUI.PlotHelper
     public static class CustomUtility
     {
         /// <summary>
-        /// Texts of CustomMethodUnitsEnum, indexed by its value (the editors' list, then pM and fM).
+        /// Texts of CustomMethodUnitsEnum, indexed by its value (the editors' list).
         /// </summary>
         private static readonly string[] UnitTexts =
         {
             "M", "moles/l", "mM", "\u03BCM", "pmole/\u03BCl", "nM",
             "g/l", "mg/l", "\u03BCg/l", "g/ml", "mg/ml", "\u03BCg/ml", "\u03BCg/\u03BCl", "ng/\u03BCl", "ng/nl",
-            "%", "IU", "pM", "fM"
+            "%", "IU"
         };
 
         /// <summary>
