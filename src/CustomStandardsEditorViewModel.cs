@@ -403,8 +403,8 @@ namespace Pegasus.Client.Modules.CustomMethod
                 return _isValid;
             }
 
-            // The setter also refreshes the Save command. ValidateMethod writes _isValid directly
-            // and refreshes the command itself.
+            // The setter also refreshes the Save and Save As commands. ValidateMethod writes
+            // _isValid directly and refreshes the commands itself.
             set
             {
                 _isValid = value;
