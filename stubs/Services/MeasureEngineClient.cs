@@ -295,7 +295,7 @@ namespace Pegasus.Client.Stubs
             CurveFit curve = CurveFit.Fit(method.CurveType, points.Select(p => (p.X, p.Concentration)));
             results[QuantResultKeys.StandardConcentrations] = points.Select(p => p.Concentration).ToList();
             results[QuantResultKeys.StandardAbsorbances] = points.Select(p => p.X).ToList();
-            results[QuantResultKeys.CurveCoefficients] = curve.Coefficients.ToList();
+            results[QuantResultKeys.CurveCoefficients] = curve.IsFitted ? curve.Coefficients.ToList() : new List<double>();
             results[QuantResultKeys.R2] = curve.R2;
             results[QuantResultKeys.QuantMethodState] = curve.IsValid;
             return curve;

@@ -32,11 +32,14 @@ namespace Pegasus.Client.Core.CommonUI.PlotHelper
         /// </summary>
         private const int CurveSegments = 100;
 
+        private static readonly string[] PowerSuffixes = { string.Empty, "X", "X²", "X³" };
+
         /// <summary>
         /// Replaces the curve with the one in the quant results: for CurveTypeEnum.Interpolation a
         /// line through the standard points sorted by X, otherwise Y = c0 + c1 X + c2 X² + c3 X³ from
-        /// CurveCoefficients over the X range of the standards. Without usable results the old curve
-        /// is only removed. Empty axis titles are filled from the method.
+        /// CurveCoefficients over the X range of the standards, with the equation and its R² as the
+        /// model's title. Without a fit (no finite CurveCoefficients) the old curve and title are only
+        /// removed. Empty axis titles are filled from the method.
         /// </summary>
         public static void AddStandardVectorData(this PlotModel model, Dictionary<string, object> quantResults, CustomMethodParametersInfo method)
         {
@@ -46,11 +49,13 @@ namespace Pegasus.Client.Core.CommonUI.PlotHelper
             }
 
             RemoveSeries(model, CurveSeriesTag);
+            model.Title = string.Empty;
             SetAxisTitles(model, method);
 
             var points = StandardPoints(quantResults.GetDoubleList(QuantResultKeys.StandardConcentrations),
                                         quantResults.GetDoubleList(QuantResultKeys.StandardAbsorbances));
-            if (points.Count == 0)
+            var coefficients = quantResults.GetDoubleList(QuantResultKeys.CurveCoefficients);
+            if (points.Count == 0 || coefficients.Count == 0 || coefficients.Any(c => !ChartObjectFactory.IsFinite(c)))
             {
                 return;
             }
@@ -62,11 +67,8 @@ namespace Pegasus.Client.Core.CommonUI.PlotHelper
             }
             else
             {
-                var coefficients = quantResults.GetDoubleList(QuantResultKeys.CurveCoefficients);
-                if (coefficients.Count == 0 || coefficients.Any(c => !ChartObjectFactory.IsFinite(c)))
-                {
-                    return;
-                }
+                quantResults.TryGetDouble(QuantResultKeys.R2, out double r2);
+                model.Title = EquationTitle(coefficients, r2);
 
                 double minX = points.Min(p => p.X);
                 double maxX = points.Max(p => p.X);
@@ -204,6 +206,23 @@ namespace Pegasus.Client.Core.CommonUI.PlotHelper
             }
 
             return points;
+        }
+
+        /// <summary>
+        /// "Y = c3X³ + c2X² + c1X + c0, R² = 0.9999" without the zero terms.
+        /// </summary>
+        private static string EquationTitle(List<double> coefficients, double r2)
+        {
+            var terms = new List<string>();
+            for (int power = coefficients.Count - 1; power >= 0; power--)
+            {
+                if (coefficients[power] != 0)
+                {
+                    terms.Add(coefficients[power].ToString("G4") + PowerSuffixes[power]);
+                }
+            }
+
+            return $"Y = {string.Join(" + ", terms.DefaultIfEmpty("0")).Replace("+ -", "- ")}, R² = {r2:F4}";
         }
 
         private static double Polynomial(List<double> coefficients, double x)
