@@ -109,9 +109,9 @@ namespace Pegasus.Client.Modules.CustomMethod
 
         private bool CanReMeasureStandard()
         {
-            // Re-measuring is allowed only before any sample exists and while a row is selected.
-            // This keeps the curve from changing under quantified samples.
-            return !ViewModel.SpectralDataList.Any(i => i.IsSample) && ViewModel.SelectedSpectralData != null;
+            // Re-measuring is allowed only before any sample exists, while a row is selected and no
+            // measurement is running. This keeps the curve from changing under quantified samples.
+            return !ViewModel.SpectralDataList.Any(i => i.IsSample) && ViewModel.SelectedSpectralData != null && !IsMeasuring;
         }
 
         private void ReMeasureStandard()
@@ -239,8 +239,8 @@ namespace Pegasus.Client.Modules.CustomMethod
             Extensions.RunOnUI(() =>
             {
                 // Once all standards are in and the curve is invalid, a message is shown and an
-                // exception aborts this update.
-                if (_standardCount == StandardNumber && !_isStandardValid)
+                // exception aborts this update, unless a re-measured standard replaces its row.
+                if (_standardCount == StandardNumber && !_isStandardValid && !_isReStandard)
                 {
                     HeaderViewModel.MeasurementInfo = Strings.strCurveInvalid;
 

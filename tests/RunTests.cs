@@ -49,6 +49,23 @@ namespace Pegasus.Tests
         }
 
         [Fact]
+        public void ARunIsOneExperimentFromItsFirstMeasurementToItsEnd()
+        {
+            using var host = new TestHost();
+            var method = TestHost.FormulaMethod();
+            var run = StartRun(host, method);
+            run.BlankCommand.Execute();
+            run.MeasureCommand.Execute();
+            run.BlankCommand.Execute();
+            run.MeasureCommand.Execute();
+            run.EndCommand.Execute();
+            StartRun(host, method).MeasureCommand.Execute();
+
+            var data = host.Resolve<IDataEngineClient>();
+            Assert.Equal(new[] { 1, 4 }, data.GetExperiments().Select(e => data.GetMeasurements(e.Id).Count).OrderBy(c => c));
+        }
+
+        [Fact]
         public void StandardsRunDrawsTheCurveAndReadsSamplesFromIt()
         {
             using var host = new TestHost();
@@ -75,11 +92,12 @@ namespace Pegasus.Tests
         }
 
         [Fact]
-        public void SamplesAreRefusedWhileTheCurveIsInvalid()
+        public void SamplesAreRefusedUntilAReMeasuredStandardMakesTheCurveValid()
         {
             using var host = new TestHost();
             // A third-order fit needs four standards, so three give no valid curve.
-            var run = StartRun(host, TestHost.StandardsMethod(DataStorage.SharedObjects_S.CurveTypeEnum.ThirdOrderPoly));
+            var method = TestHost.StandardsMethod(DataStorage.SharedObjects_S.CurveTypeEnum.ThirdOrderPoly);
+            var run = StartRun(host, method);
 
             run.BlankCommand.Execute();
             for (var i = 0; i < 3; i++)
@@ -91,6 +109,16 @@ namespace Pegasus.Tests
 
             Assert.DoesNotContain(run.SpectralDataList, r => r.IsSample);
             Assert.Equal(Strings.strCurveInvalid, run.HeaderViewModel.MeasurementInfo);
+
+            // The simulated standards lie on a line, so a linear fit stands in for a good reading.
+            method.CurveType = DataStorage.SharedObjects_S.CurveTypeEnum.Linear;
+            var bad = run.SelectedSpectralData = run.SpectralDataList[3];
+            run.ReStandardCommand.Execute();
+            run.MeasureCommand.Execute();
+
+            Assert.NotSame(bad, run.SpectralDataList[3]);
+            Assert.Equal(Strings.strCurveValid, run.HeaderViewModel.MeasurementInfo);
+            Assert.True(run.SpectralDataList[4].IsSample);
         }
 
         [Fact]
@@ -132,6 +160,8 @@ namespace Pegasus.Tests
 
             Assert.Equal(2, run.SpectralDataList.Count);
             Assert.DoesNotContain(deleted, run.SpectralDataList);
+            var data = host.Resolve<IDataEngineClient>();
+            Assert.DoesNotContain(data.GetMeasurements(data.GetExperiments().Single().Id), m => m.Id == deleted.Id);
         }
 
         [Fact]

@@ -226,6 +226,14 @@ namespace Pegasus.Client.Stubs
             }
         }
 
+        /// <summary>
+        /// Removes the stored measurement with this Id.
+        /// </summary>
+        public void DeleteMeasurement(Guid measurementId)
+        {
+            Change(store => store.Measurements.RemoveAll(m => m.Id == measurementId));
+        }
+
         private void PublishAddOrUpdate(bool succeeded, Guid methodId)
         {
             _eventAggregator.GetEvent<PubSubEvent<IAddOrUpdateCustomMethodEvent>>()

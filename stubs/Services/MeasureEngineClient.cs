@@ -20,9 +20,9 @@ using Prism.Events;
 namespace Pegasus.Client.Stubs
 {
     /// <summary>
-    /// Measure engine stand-in. A run starts with a blank (or with the first sample when no blank was
-    /// measured, or when a sample of another method arrives); it keeps the standards measured so far
-    /// for the standard curve. Every measurement is answered synchronously on the caller's thread.
+    /// Measure engine stand-in. A run is one experiment: its first measurement (blank, standard or
+    /// sample) opens it and EndRun closes it; a blank inside a run re-blanks that run. The run keeps
+    /// the standards measured so far for the standard curve.
     /// </summary>
     public class MeasureEngineClient : IMeasureEngineClient
     {
@@ -47,7 +47,6 @@ namespace Pegasus.Client.Stubs
         private readonly Dictionary<int, List<(double Concentration, double X)>> _curveAtStandard = new Dictionary<int, List<(double, double)>>();
 
         private Experiment _experiment;
-        private Guid? _runMethodId;
         private int _sampleCount;
 
         private readonly TimeSpan _measurementTime;
@@ -64,8 +63,8 @@ namespace Pegasus.Client.Stubs
         }
 
         /// <summary>
-        /// Starts a new run (experiment named after the date and time) and measures its blank:
-        /// zeros from <paramref name="startWavelength"/> to <paramref name="endWavelength"/> in 1 nm steps.
+        /// Measures a blank, opening a run (experiment named after the date and time) when none is
+        /// open: zeros from <paramref name="startWavelength"/> to <paramref name="endWavelength"/> in 1 nm steps.
         /// </summary>
         public void StartCustomMethodBlankMeasurement(MeasurementLocation location, int pathLength, int startWavelength, int endWavelength, bool isStandardCurveMethod)
         {
@@ -73,7 +72,11 @@ namespace Pegasus.Client.Stubs
             Experiment experiment;
             lock (_lock)
             {
-                StartRun(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), isStandardCurveMethod, null);
+                if (_experiment == null)
+                {
+                    StartRun(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), isStandardCurveMethod);
+                }
+
                 double[] wavelengths = SimulatedSpectrophotometer.Wavelengths(startWavelength, endWavelength);
                 measurement = new MeasurementTO
                 {
@@ -106,12 +109,11 @@ namespace Pegasus.Client.Stubs
             Experiment experiment;
             lock (_lock)
             {
-                if (_experiment == null || (_runMethodId.HasValue && _runMethodId.Value != method.MethodGroupDataId))
+                if (_experiment == null)
                 {
-                    StartRun(method.MethodName, method.IsStandardCurveMethod, method.MethodGroupDataId);
+                    StartRun(method.MethodName, method.IsStandardCurveMethod);
                 }
 
-                _runMethodId = method.MethodGroupDataId;
                 int pathLength = settings.CuvettePathLength > 0 ? settings.CuvettePathLength : 10;
                 bool isStandard = settings.IsStandard;
                 int standardIndex = settings.CurrentLoadStandardId;
@@ -167,7 +169,18 @@ namespace Pegasus.Client.Stubs
             _eventAggregator.GetEvent<MeasurementReceivedEvent>().Publish(measurement);
         }
 
-        private void StartRun(string name, bool isStandardCurveMethod, Guid? methodId)
+        /// <summary>
+        /// Closes the open run: the next measurement opens a new experiment.
+        /// </summary>
+        public void EndRun()
+        {
+            lock (_lock)
+            {
+                _experiment = null;
+            }
+        }
+
+        private void StartRun(string name, bool isStandardCurveMethod)
         {
             _experiment = new Experiment
             {
@@ -177,7 +190,6 @@ namespace Pegasus.Client.Stubs
                 ApplicationSubType = isStandardCurveMethod ? ApplicationType.CustomMethodWithStandards : ApplicationType.CustomMethodWithFormula,
                 CreationDate = DateTime.Now
             };
-            _runMethodId = methodId;
             _sampleCount = 0;
             _standards.Clear();
             _curveAtStandard.Clear();

@@ -59,6 +59,17 @@ namespace Pegasus.Client.Modules.AppBase
         /// </summary>
         protected TData CurrentSpectralData { get; set; }
 
+        public override bool IsMeasuring
+        {
+            get
+            {
+                lock (_measureGate)
+                {
+                    return _isMeasuring;
+                }
+            }
+        }
+
         #endregion
 
         #region Sending
@@ -112,6 +123,7 @@ namespace Pegasus.Client.Modules.AppBase
                 }
             }
 
+            ViewModel.RaiseCommandsCanExecuteChanged();
             return true;
         }
 
@@ -139,8 +151,8 @@ namespace Pegasus.Client.Modules.AppBase
         }
 
         /// <summary>
-        /// Stops taking measurements and clears the measurements, rows, current data, results and
-        /// the spectrum plot.
+        /// Stops taking measurements, ends the engine's run and clears the measurements, rows,
+        /// current data, results and the spectrum plot.
         /// </summary>
         public override void CleanUp()
         {
@@ -155,6 +167,7 @@ namespace Pegasus.Client.Modules.AppBase
                 _isMeasuring = false;
             }
 
+            MeasureEngineClient.EndRun();
             base.CleanUp();
             CurrentMeasurementTo = null;
             CurrentSpectralData = null;
@@ -248,8 +261,8 @@ namespace Pegasus.Client.Modules.AppBase
         }
 
         /// <summary>
-        /// Removes the selected rows and their measurements, after PreDeleteSample. If a hook
-        /// throws, nothing more is removed and the error is logged.
+        /// Removes the selected rows and their measurements, also from the stored experiment, after
+        /// PreDeleteSample. If a hook throws, nothing more is removed and the error is logged.
         /// </summary>
         public override void DeleteSelectedSamples()
         {
@@ -280,6 +293,10 @@ namespace Pegasus.Client.Modules.AppBase
 
                 var ids = new HashSet<Guid>(rows.Select(row => row.Id));
                 MeasurementTOs.RemoveAll(measurementTo => ids.Contains(measurementTo.Id));
+                foreach (Guid id in ids)
+                {
+                    DataEngineClient.DeleteMeasurement(id);
+                }
             }
             catch (Exception ex)
             {
@@ -301,6 +318,7 @@ namespace Pegasus.Client.Modules.AppBase
                 _isMeasuring = false;
             }
 
+            ViewModel.RaiseCommandsCanExecuteChanged();
             if (measurementTo == null)
             {
                 return;

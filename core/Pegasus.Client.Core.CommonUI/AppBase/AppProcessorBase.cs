@@ -121,6 +121,8 @@ namespace Pegasus.Client.Modules.AppBase
 
         public abstract void DeleteSelectedSamples();
 
+        public virtual bool IsMeasuring => false;
+
         #endregion
     }
 }

@@ -38,5 +38,10 @@ namespace Pegasus.Client.Modules.AppBase
         /// Removes the view model's selected rows.
         /// </summary>
         void DeleteSelectedSamples();
+
+        /// <summary>
+        /// True while a measurement sent by the processor has not arrived.
+        /// </summary>
+        bool IsMeasuring { get; }
     }
 }

@@ -413,7 +413,7 @@ namespace Pegasus.Client.Modules.AppBase
 
         private bool CanMeasure()
         {
-            return _isRunOpen && !IsFromHistory;
+            return _isRunOpen && !IsFromHistory && AppProcessor?.IsMeasuring != true;
         }
 
         private bool CanDelete()
@@ -449,7 +449,7 @@ namespace Pegasus.Client.Modules.AppBase
             RaiseCommandsCanExecuteChanged();
         }
 
-        private void RaiseCommandsCanExecuteChanged()
+        internal void RaiseCommandsCanExecuteChanged()
         {
             RaiseCanExecuteChanged(BlankCommand);
             RaiseCanExecuteChanged(MeasureCommand);

@@ -36,6 +36,11 @@ namespace Pegasus.Client.Core.Messaging
         /// when it is new.
         /// </summary>
         void AddMeasurement(Experiment experiment, MeasurementTO measurement);
+
+        /// <summary>
+        /// Removes a stored measurement from its experiment.
+        /// </summary>
+        void DeleteMeasurement(Guid measurementId);
     }
 
     /// <summary>
@@ -47,6 +52,11 @@ namespace Pegasus.Client.Core.Messaging
         void StartCustomMethodBlankMeasurement(MeasurementLocation location, int pathLength, int startWavelength, int endWavelength, bool isStandardCurveMethod);
 
         void StartCustomMethodSampleMeasurement(CustomMethodSettings settings, string sampleName);
+
+        /// <summary>
+        /// Ends the run: its measurements form one experiment, from its first measurement to here.
+        /// </summary>
+        void EndRun();
     }
 
     /// <summary>
