@@ -278,12 +278,13 @@ namespace Pegasus.Client.Modules.CustomMethod
         #endregion
 
         /// <summary>
-        /// Resets tabs and columns on every exit, but only clears the chart when it was shown.
+        /// Resets tabs, columns and the method on every exit, but only clears the chart when it was shown.
         /// </summary>
         protected override void ResetWhenExit()
         {
             DynamicColumnNames.Clear();
             TabSelected = 0;
+            SelectedMethod = null;
 
             if (!ShowCurvePlotView)
             {

@@ -100,7 +100,8 @@ namespace Pegasus.Client.Modules.CustomMethod
 
             var standards = CustomRunViewModel.SpectralDataList.Where(x => x.IsStandard).OrderBy(x => x.StandardIndex).ToList();
 
-            var sampleIndex = 0;
+            // Without samples the curve is read from the last standard, which holds them all.
+            var sampleIndex = standards.Count - 1;
             if (CustomRunViewModel.SpectralDataList.Any(x => x.IsSample))
             {
                 // The standard to read the curve from is chosen by the first sample's last
@@ -123,13 +124,13 @@ namespace Pegasus.Client.Modules.CustomMethod
                 return;
             }
 
-            // Each standard's values are replaced with [result, absorbance] at its position, so
+            // Each standard's values are replaced with [absorbance, result] at its position, so
             // the two returned lists need at least as many entries as there are standards.
             for (var i = 0; i < standards.Count; i++)
             {
                 standards[i].QuantResultValues.Clear();
-                standards[i].QuantResultValues.Add(customResultDataList[i]);
                 standards[i].QuantResultValues.Add(absDataList[i]);
+                standards[i].QuantResultValues.Add(customResultDataList[i]);
             }
 
             // FirstSampleSpectralData must already be set at this point, because its method

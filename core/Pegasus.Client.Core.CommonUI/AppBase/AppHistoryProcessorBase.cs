@@ -45,7 +45,7 @@ namespace Pegasus.Client.Modules.AppBase
 
         /// <summary>
         /// Loads the experiment: its measurements, their rows (on the UI thread), FirstSampleSpectralData,
-        /// the plots, the view model's UpdateExperimentWithHistoryData, and selects the first sample
+        /// the plots, the view model's UpdateExperimentWithHistoryData, and selects FirstSampleSpectralData
         /// (or the first row).
         /// </summary>
         public override void OnNavigatedTo(NavigationContext navigationContext)
@@ -71,7 +71,7 @@ namespace Pegasus.Client.Modules.AppBase
             UpdatePlotViewsOnDataLoaded();
             ViewModel.UpdateExperimentWithHistoryData(MeasurementTOs);
 
-            Extensions.RunOnUI(() => ViewModel.SelectedSpectralData = firstSample ?? rows.FirstOrDefault());
+            Extensions.RunOnUI(() => ViewModel.SelectedSpectralData = FirstSampleSpectralData ?? rows.FirstOrDefault());
         }
 
         /// <summary>
