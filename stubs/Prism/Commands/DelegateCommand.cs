@@ -21,7 +21,7 @@ namespace Prism.Commands
         public DelegateCommand(Action executeMethod, Func<bool> canExecuteMethod)
         {
             _executeMethod = executeMethod ?? throw new ArgumentNullException(nameof(executeMethod));
-            _canExecuteMethod = canExecuteMethod ?? throw new ArgumentNullException(nameof(canExecuteMethod));
+            _canExecuteMethod = canExecuteMethod;
         }
 
         /// <summary>Runs the command (without checking CanExecute).</summary>
@@ -67,7 +67,7 @@ namespace Prism.Commands
         public DelegateCommand(Action<T> executeMethod, Func<T, bool> canExecuteMethod)
         {
             _executeMethod = executeMethod ?? throw new ArgumentNullException(nameof(executeMethod));
-            _canExecuteMethod = canExecuteMethod ?? throw new ArgumentNullException(nameof(canExecuteMethod));
+            _canExecuteMethod = canExecuteMethod;
         }
 
         /// <summary>Runs the command (without checking CanExecute).</summary>

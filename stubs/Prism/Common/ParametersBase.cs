@@ -13,10 +13,6 @@ namespace Prism.Common
     {
         private readonly List<KeyValuePair<string, object>> _entries = new List<KeyValuePair<string, object>>();
 
-        public int Count => _entries.Count;
-
-        public IEnumerable<string> Keys => _entries.ConvertAll(e => e.Key);
-
         /// <summary>The value of <paramref name="key"/>, or null when absent.</summary>
         public object this[string key]
         {
@@ -29,22 +25,7 @@ namespace Prism.Common
 
         public void Add(string key, object value)
         {
-            if (key == null)
-            {
-                throw new ArgumentNullException(nameof(key));
-            }
-
-            if (IndexOf(key) >= 0)
-            {
-                throw new ArgumentException($"A parameter named '{key}' already exists.", nameof(key));
-            }
-
             _entries.Add(new KeyValuePair<string, object>(key, value));
-        }
-
-        public bool ContainsKey(string key)
-        {
-            return IndexOf(key) >= 0;
         }
 
         /// <summary>The value of <paramref name="key"/> as a T, or default when absent or not a T.</summary>

@@ -9,17 +9,8 @@ namespace Prism.Services.Dialogs
     /// </summary>
     public interface IDialogParameters
     {
-        /// <summary>The number of parameters.</summary>
-        int Count { get; }
-
-        /// <summary>The parameter names, in the order added.</summary>
-        IEnumerable<string> Keys { get; }
-
         /// <summary>Adds a parameter; a key may be added only once.</summary>
         void Add(string key, object value);
-
-        /// <summary>Answers whether a parameter named <paramref name="key"/> exists.</summary>
-        bool ContainsKey(string key);
 
         /// <summary>The value of <paramref name="key"/> as a T, or default when absent or not a T.</summary>
         T GetValue<T>(string key);
@@ -46,12 +37,6 @@ namespace Prism.Services.Dialogs
         OK = 1,
         /// <summary>Cancel.</summary>
         Cancel = 2,
-        /// <summary>Abort.</summary>
-        Abort = 3,
-        /// <summary>Retry.</summary>
-        Retry = 4,
-        /// <summary>Ignore.</summary>
-        Ignore = 5,
         /// <summary>Yes.</summary>
         Yes = 6,
         /// <summary>No.</summary>

@@ -49,18 +49,6 @@ namespace Prism.Events
             Remove(s => ReferenceEquals(s.Token, token));
         }
 
-        /// <summary>Answers whether a subscription with the given token exists.</summary>
-        public virtual bool Contains(SubscriptionToken token)
-        {
-            return Find(s => ReferenceEquals(s.Token, token));
-        }
-
-        /// <summary>Answers whether a subscription whose delegate equals <paramref name="subscriber"/> exists.</summary>
-        protected bool InternalContains(Delegate subscriber)
-        {
-            return Find(s => Equals(s.Subscriber, subscriber));
-        }
-
         /// <summary>
         /// Calls <paramref name="invoke"/> for each subscriber, over a snapshot taken now; a subscriber
         /// removed meanwhile is skipped, one added meanwhile waits for the next publish.
@@ -92,14 +80,6 @@ namespace Prism.Events
                     _subscriptions[index].IsActive = false;
                     _subscriptions.RemoveAt(index);
                 }
-            }
-        }
-
-        private bool Find(Predicate<Subscription> match)
-        {
-            lock (_gate)
-            {
-                return _subscriptions.Exists(match);
             }
         }
 

@@ -1,38 +1,8 @@
-// Stand-in for Prism (not served here): PubSubEvent and PubSubEvent<TPayload> of Prism.Events.
+// Stand-in for Prism (not served here): PubSubEvent<TPayload> of Prism.Events.
 using System;
 
 namespace Prism.Events
 {
-    /// <summary>
-    /// An event without payload.
-    /// </summary>
-    public class PubSubEvent : EventBase
-    {
-        /// <summary>Subscribes <paramref name="action"/>.</summary>
-        public SubscriptionToken Subscribe(Action action)
-        {
-            return InternalSubscribe(action);
-        }
-
-        /// <summary>Removes the subscription of <paramref name="subscriber"/>.</summary>
-        public virtual void Unsubscribe(Action subscriber)
-        {
-            InternalUnsubscribe(subscriber);
-        }
-
-        /// <summary>Answers whether <paramref name="subscriber"/> is subscribed.</summary>
-        public virtual bool Contains(Action subscriber)
-        {
-            return InternalContains(subscriber);
-        }
-
-        /// <summary>Calls every subscriber on this thread.</summary>
-        public virtual void Publish()
-        {
-            InternalPublish(subscriber => ((Action)subscriber)());
-        }
-    }
-
     /// <summary>
     /// An event carrying a payload of type <typeparamref name="TPayload"/>.
     /// </summary>
@@ -48,12 +18,6 @@ namespace Prism.Events
         public virtual void Unsubscribe(Action<TPayload> subscriber)
         {
             InternalUnsubscribe(subscriber);
-        }
-
-        /// <summary>Answers whether <paramref name="subscriber"/> is subscribed.</summary>
-        public virtual bool Contains(Action<TPayload> subscriber)
-        {
-            return InternalContains(subscriber);
         }
 
         /// <summary>Calls every subscriber with <paramref name="payload"/> on this thread.</summary>

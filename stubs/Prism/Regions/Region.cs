@@ -26,9 +26,6 @@ namespace Prism.Regions
 
         /// <summary>Makes <paramref name="view"/> the active view, adding it first when needed.</summary>
         void Activate(object view);
-
-        /// <summary>Removes a view; removing the active view leaves none active.</summary>
-        void Remove(object view);
     }
 
     /// <summary>
@@ -73,11 +70,6 @@ namespace Prism.Regions
         /// <inheritdoc/>
         public IRegionManager Add(object view)
         {
-            if (view == null)
-            {
-                throw new ArgumentNullException(nameof(view));
-            }
-
             lock (_gate)
             {
                 if (!_views.Contains(view))
@@ -106,28 +98,8 @@ namespace Prism.Regions
             OnActiveViewChanged(view);
         }
 
-        /// <inheritdoc/>
-        public void Remove(object view)
-        {
-            bool wasActive;
-            lock (_gate)
-            {
-                _views.Remove(view);
-                wasActive = view != null && ReferenceEquals(_activeView, view);
-                if (wasActive)
-                {
-                    _activeView = null;
-                }
-            }
-
-            if (wasActive)
-            {
-                OnActiveViewChanged(null);
-            }
-        }
-
         /// <summary>
-        /// Called after the active view changed (null when none is active); a hosted region shows it here.
+        /// Called after the active view changed; a hosted region shows it here.
         /// </summary>
         protected virtual void OnActiveViewChanged(object activeView)
         {
@@ -142,7 +114,7 @@ namespace Prism.Regions
         /// <summary>The region named <paramref name="regionName"/>; throws KeyNotFoundException when absent.</summary>
         IRegion this[string regionName] { get; }
 
-        /// <summary>Adds a region; its name must be set and not yet used.</summary>
+        /// <summary>Adds a region under its name.</summary>
         void Add(IRegion region);
 
         /// <summary>Answers whether a region named <paramref name="regionName"/> exists.</summary>
@@ -180,23 +152,8 @@ namespace Prism.Regions
 
         public void Add(IRegion region)
         {
-            if (region == null)
-            {
-                throw new ArgumentNullException(nameof(region));
-            }
-
-            if (string.IsNullOrEmpty(region.Name))
-            {
-                throw new ArgumentException("The region has no name.", nameof(region));
-            }
-
             lock (_regions)
             {
-                if (_regions.ContainsKey(region.Name))
-                {
-                    throw new ArgumentException($"A region named '{region.Name}' already exists.", nameof(region));
-                }
-
                 _regions.Add(region.Name, region);
             }
 

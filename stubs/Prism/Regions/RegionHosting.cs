@@ -1,6 +1,5 @@
 // Stand-in for Prism (not served here): the WPF side of Prism.Regions (views' data contexts, ContentControl regions).
 using System;
-using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
@@ -68,48 +67,15 @@ namespace Prism.Regions
 
         public static void OnAttachmentChanged(DependencyObject element, DependencyPropertyChangedEventArgs args)
         {
-            if (!(element is ContentControl host))
+            string name = RegionManager.GetRegionName(element);
+            if (!(element is ContentControl host) || string.IsNullOrEmpty(name) || host.GetValue(HostedRegionProperty) != null)
             {
                 return;
             }
 
-            if (!TryRegister(host))
-            {
-                // No manager yet (Default not set): try again once the element has loaded.
-                host.Loaded -= OnHostLoaded;
-                host.Loaded += OnHostLoaded;
-            }
-        }
-
-        private static void OnHostLoaded(object sender, RoutedEventArgs args)
-        {
-            var host = (ContentControl)sender;
-            host.Loaded -= OnHostLoaded;
-            if (!TryRegister(host))
-            {
-                Trace.TraceWarning($"Region '{RegionManager.GetRegionName(host)}' has no region manager: set RegionManager.Default or attach RegionManager.RegionManager.");
-            }
-        }
-
-        // Registers the host's region; false when the name is set but no manager is known yet.
-        private static bool TryRegister(ContentControl host)
-        {
-            string name = RegionManager.GetRegionName(host);
-            if (string.IsNullOrEmpty(name) || host.GetValue(HostedRegionProperty) != null)
-            {
-                return true;
-            }
-
-            IRegionManager manager = RegionManager.GetRegionManager(host) ?? RegionManager.Default;
-            if (manager == null)
-            {
-                return false;
-            }
-
             var region = new ContentControlRegion(host) { Name = name };
-            manager.Regions.Add(region);
+            RegionManager.Default.Regions.Add(region);
             host.SetValue(HostedRegionProperty, region);
-            return true;
         }
     }
 

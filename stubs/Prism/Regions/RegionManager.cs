@@ -21,9 +21,6 @@ namespace Prism.Regions
 
         /// <summary>Navigates and reports the outcome to <paramref name="navigationCallback"/>.</summary>
         void RequestNavigate(string regionName, string target, Action<NavigationResult> navigationCallback);
-
-        /// <summary>Navigates with parameters and reports the outcome to <paramref name="navigationCallback"/>.</summary>
-        void RequestNavigate(string regionName, string target, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters);
     }
 
     /// <summary>
@@ -31,18 +28,13 @@ namespace Prism.Regions
     /// name it was created under) is the target and which agrees through INavigationAware.IsNavigationTarget
     /// (a view with no INavigationAware part is reused); otherwise it creates the view through
     /// <c>ServiceLocator.Current.GetInstance&lt;object&gt;(target)</c>. The instance members need no WPF.
-    /// In XAML, <c>RegionManager.RegionName</c> on a ContentControl makes it a region of the manager
-    /// attached with <c>RegionManager.RegionManager</c>, or else of <see cref="Default"/>.
+    /// In XAML, <c>RegionManager.RegionName</c> on a ContentControl makes it a region of <see cref="Default"/>.
     /// </summary>
     public class RegionManager : IRegionManager
     {
         /// <summary>Attached property naming the region a ContentControl hosts.</summary>
         public static readonly DependencyProperty RegionNameProperty = DependencyProperty.RegisterAttached(
             "RegionName", typeof(string), typeof(RegionManager), new PropertyMetadata(null, RegionHosting.OnAttachmentChanged));
-
-        /// <summary>Attached property choosing the manager that receives the element's region.</summary>
-        public static readonly DependencyProperty RegionManagerProperty = DependencyProperty.RegisterAttached(
-            "RegionManager", typeof(IRegionManager), typeof(RegionManager), new PropertyMetadata(null, RegionHosting.OnAttachmentChanged));
 
         // Views created by navigation, with the target name they were created for.
         private readonly ConditionalWeakTable<object, string> _navigationNames = new ConditionalWeakTable<object, string>();
@@ -54,8 +46,8 @@ namespace Prism.Regions
         }
 
         /// <summary>
-        /// The manager that receives regions declared in XAML without an attached
-        /// <c>RegionManager.RegionManager</c>. The shell sets it (WPF only) before its window loads.
+        /// The manager that receives the regions declared in XAML. The shell sets it (WPF only) before
+        /// its window loads.
         /// </summary>
         public static IRegionManager Default
         {
@@ -76,18 +68,6 @@ namespace Prism.Regions
         public static void SetRegionName(DependencyObject target, string value)
         {
             target.SetValue(RegionNameProperty, value);
-        }
-
-        /// <summary>Gets the manager attached to <paramref name="target"/>.</summary>
-        public static IRegionManager GetRegionManager(DependencyObject target)
-        {
-            return (IRegionManager)target.GetValue(RegionManagerProperty);
-        }
-
-        /// <summary>Attaches the manager that receives the element's region.</summary>
-        public static void SetRegionManager(DependencyObject target, IRegionManager value)
-        {
-            target.SetValue(RegionManagerProperty, value);
         }
 
         /// <inheritdoc/>
@@ -115,16 +95,6 @@ namespace Prism.Regions
             IRegion region;
             try
             {
-                if (string.IsNullOrEmpty(target))
-                {
-                    throw new ArgumentException("No navigation target given.", nameof(target));
-                }
-
-                if (!Regions.ContainsRegionWithName(regionName))
-                {
-                    throw new InvalidOperationException($"The region manager has no region named '{regionName}'.");
-                }
-
                 region = Regions[regionName];
             }
             catch (Exception ex)
