@@ -51,26 +51,6 @@ namespace Pegasus.Client.Stubs
         public bool IsValid => IsFitted && R2 >= MinimumR2;
 
         /// <summary>
-        /// The least number of standards the curve type needs (as MethodValidation requires).
-        /// </summary>
-        public static int MinimumPoints(CurveTypeEnum curveType)
-        {
-            switch (curveType)
-            {
-                case CurveTypeEnum.LinearThroughZero:
-                    return 1;
-                case CurveTypeEnum.SecondOrderPoly:
-                    return 3;
-                case CurveTypeEnum.ThirdOrderPoly:
-                    return 4;
-                case CurveTypeEnum.ThirdOrderPolyThroughZero:
-                    return 3;
-                default:
-                    return 2;
-            }
-        }
-
-        /// <summary>
         /// Fits the curve type to the points; points with a NaN or infinite value are left out.
         /// </summary>
         public static CurveFit Fit(CurveTypeEnum curveType, IEnumerable<(double X, double Y)> points)

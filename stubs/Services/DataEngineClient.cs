@@ -36,12 +36,7 @@ namespace Pegasus.Client.Stubs
         /// </summary>
         public DataEngineClient(IEventAggregator eventAggregator, string storeFolder)
         {
-            _eventAggregator = eventAggregator ?? throw new ArgumentNullException(nameof(eventAggregator));
-            if (string.IsNullOrWhiteSpace(storeFolder))
-            {
-                throw new ArgumentException("A store folder is required.", nameof(storeFolder));
-            }
-
+            _eventAggregator = eventAggregator;
             _storeFolder = storeFolder;
             StorePath = Path.Combine(storeFolder, FileName);
             _store = LoadStore();
@@ -92,12 +87,6 @@ namespace Pegasus.Client.Stubs
         /// </summary>
         public void AddOrUpdateCustomMethod(CustomMethodData data)
         {
-            if (data?.Method == null)
-            {
-                PublishAddOrUpdate(false, Guid.Empty);
-                return;
-            }
-
             CustomMethodData stored = StoreJson.Clone(data);
             bool succeeded = Change(store =>
             {
@@ -126,11 +115,8 @@ namespace Pegasus.Client.Stubs
         /// </summary>
         public void DeleteCustomMethod(CustomMethodData data)
         {
-            if (data?.Method != null)
-            {
-                Guid id = data.Method.MethodGroupDataId;
-                Change(store => store.Methods.RemoveAll(m => m.Method.MethodGroupDataId == id));
-            }
+            Guid id = data.Method.MethodGroupDataId;
+            Change(store => store.Methods.RemoveAll(m => m.Method.MethodGroupDataId == id));
 
             SynchronizationContext context = SynchronizationContext.Current;
             if (context == null)
@@ -184,16 +170,6 @@ namespace Pegasus.Client.Stubs
         /// </summary>
         public void AddMeasurement(Experiment experiment, MeasurementTO measurement)
         {
-            if (experiment == null)
-            {
-                throw new ArgumentNullException(nameof(experiment));
-            }
-
-            if (measurement == null)
-            {
-                throw new ArgumentNullException(nameof(measurement));
-            }
-
             Experiment storedExperiment = StoreJson.Clone(experiment);
             MeasurementTO storedMeasurement = CloneMeasurement(measurement);
             storedMeasurement.ExperimentId = storedExperiment.Id;
@@ -265,10 +241,6 @@ namespace Pegasus.Client.Stubs
         private Store LoadStore()
         {
             Store store = StoreJson.Load<Store>(StorePath) ?? new Store();
-            store.Methods = store.Methods ?? new List<CustomMethodData>();
-            store.Methods.RemoveAll(m => m?.Method == null);
-            store.Experiments = store.Experiments ?? new List<Experiment>();
-            store.Measurements = store.Measurements ?? new List<MeasurementTO>();
             foreach (MeasurementTO measurement in store.Measurements)
             {
                 measurement.QuantResults = StoreJson.ToPlainValues(measurement.QuantResults);

@@ -58,8 +58,8 @@ namespace Pegasus.Client.Stubs
         public MeasureEngineClient(IEventAggregator eventAggregator, IDataEngineClient dataEngine, TimeSpan measurementTime = default)
         {
             _measurementTime = measurementTime;
-            _eventAggregator = eventAggregator ?? throw new ArgumentNullException(nameof(eventAggregator));
-            _dataEngine = dataEngine ?? throw new ArgumentNullException(nameof(dataEngine));
+            _eventAggregator = eventAggregator;
+            _dataEngine = dataEngine;
         }
 
         /// <summary>
@@ -83,9 +83,7 @@ namespace Pegasus.Client.Stubs
                     Id = Guid.NewGuid(),
                     ExperimentId = _experiment.Id,
                     SampleName = Strings.strBlank,
-                    MeasuredAt = DateTime.Now,
                     IsBlank = true,
-                    PathLength = pathLength,
                     QuantResults = new Dictionary<string, object>(),
                     Wavelengths = wavelengths,
                     Absorbances = SimulatedSpectrophotometer.Blank(wavelengths)
@@ -102,8 +100,7 @@ namespace Pegasus.Client.Stubs
         /// </summary>
         public void StartCustomMethodSampleMeasurement(CustomMethodSettings settings, string sampleName)
         {
-            CustomMethodParametersInfo method = settings?.MethodParamInfo
-                ?? throw new ArgumentException("The settings carry no method.", nameof(settings));
+            CustomMethodParametersInfo method = settings.MethodParamInfo;
 
             MeasurementTO measurement;
             Experiment experiment;
@@ -132,12 +129,10 @@ namespace Pegasus.Client.Stubs
                     Id = Guid.NewGuid(),
                     ExperimentId = _experiment.Id,
                     SampleName = sampleName,
-                    MeasuredAt = DateTime.Now,
                     IsStandard = isStandard,
                     IsSample = !isStandard,
                     StandardIndex = isStandard ? standardIndex : 0,
                     LastCalibrationIndex = settings.LastCalibrationIndex,
-                    PathLength = pathLength,
                     MethodParametersInfo = StoreJson.Clone(method),
                     QuantResults = results,
                     Wavelengths = wavelengths,
@@ -212,7 +207,7 @@ namespace Pegasus.Client.Stubs
         /// </summary>
         private static double AbsorbancePerConcentration(CustomMethodParametersInfo method)
         {
-            double largest = method.StandardList?.Select(s => Math.Abs(ToDouble(s.StandardConcentration))).DefaultIfEmpty(0).Max() ?? 0;
+            double largest = method.StandardList.Select(s => Math.Abs(ToDouble(s.StandardConcentration))).DefaultIfEmpty(0).Max();
             return largest > 0 ? 1 / largest : 1;
         }
 
@@ -223,11 +218,6 @@ namespace Pegasus.Client.Stubs
 
         private static double KnownConcentration(CustomMethodParametersInfo method, int standardIndex)
         {
-            if (method.StandardList == null || standardIndex < 0 || standardIndex >= method.StandardList.Count)
-            {
-                throw new ArgumentOutOfRangeException(nameof(standardIndex), standardIndex, "The method defines no standard with this index.");
-            }
-
             return ToDouble(method.StandardList[standardIndex].StandardConcentration);
         }
 
@@ -250,7 +240,7 @@ namespace Pegasus.Client.Stubs
             double place = 0.5 + (_sampleCount - 1) * SampleStep;
             place -= Math.Floor(place);
 
-            if (method.IsStandardCurveMethod && method.StandardList != null && method.StandardList.Count > 0)
+            if (method.IsStandardCurveMethod && method.StandardList.Count > 0)
             {
                 double smallest = method.StandardList.Min(s => ToDouble(s.StandardConcentration));
                 double largest = method.StandardList.Max(s => ToDouble(s.StandardConcentration));

@@ -52,7 +52,7 @@ namespace Pegasus.Client.Stubs
     /// </summary>
     public class SecurityService : ISecurityService
     {
-        private static readonly JsonSerializerOptions AuditJson = new JsonSerializerOptions
+        private static readonly JsonSerializerOptions _auditJson = new JsonSerializerOptions
         {
             Converters = { new JsonStringEnumConverter() }
         };
@@ -66,12 +66,7 @@ namespace Pegasus.Client.Stubs
         /// </summary>
         public SecurityService(SecuritySettings settings, string auditLogPath)
         {
-            _settings = settings ?? throw new ArgumentNullException(nameof(settings));
-            if (string.IsNullOrWhiteSpace(auditLogPath))
-            {
-                throw new ArgumentException("An audit log path is required.", nameof(auditLogPath));
-            }
-
+            _settings = settings;
             AuditLogPath = auditLogPath;
         }
 
@@ -128,7 +123,7 @@ namespace Pegasus.Client.Stubs
                 Source = source
             };
 
-            string line = JsonSerializer.Serialize(entry, AuditJson) + Environment.NewLine;
+            string line = JsonSerializer.Serialize(entry, _auditJson) + Environment.NewLine;
             lock (_lock)
             {
                 string directory = Path.GetDirectoryName(AuditLogPath);

@@ -43,18 +43,8 @@ namespace Pegasus.Client.Stubs
         /// </summary>
         public SignatureEngineClient(IEventAggregator eventAggregator, DataEngineClient dataEngine, string key, string storeFolder)
         {
-            _eventAggregator = eventAggregator ?? throw new ArgumentNullException(nameof(eventAggregator));
-            _dataEngine = dataEngine ?? throw new ArgumentNullException(nameof(dataEngine));
-            if (string.IsNullOrEmpty(key))
-            {
-                throw new ArgumentException("A signing key is required.", nameof(key));
-            }
-
-            if (string.IsNullOrWhiteSpace(storeFolder))
-            {
-                throw new ArgumentException("A store folder is required.", nameof(storeFolder));
-            }
-
+            _eventAggregator = eventAggregator;
+            _dataEngine = dataEngine;
             _key = Encoding.UTF8.GetBytes(key);
             StorePath = Path.Combine(storeFolder, FileName);
             _signatures = StoreJson.Load<Dictionary<Guid, List<SignatureEntry>>>(StorePath) ?? new Dictionary<Guid, List<SignatureEntry>>();

@@ -17,15 +17,10 @@ namespace Pegasus.Client.Stubs
 
         /// <summary>
         /// The wavelengths from <paramref name="start"/> to <paramref name="end"/> in 1 nm steps
-        /// (whole nanometres inside the range; the ends are swapped when given the wrong way round).
+        /// (whole nanometres inside the range).
         /// </summary>
         public static double[] Wavelengths(double start, double end)
         {
-            if (end < start)
-            {
-                (start, end) = (end, start);
-            }
-
             int first = (int)Math.Ceiling(start);
             int last = (int)Math.Floor(end);
             if (last < first)

@@ -32,11 +32,9 @@ namespace Pegasus.Client.Modules.AppBase
             ISignatureEngineClient signatureEngineClient)
         {
             MeasureEngineClient = measureEngineClient;
-            RegionManager = regionManager;
             EventAggregator = eventAggregator;
             DialogService = dialogService;
             DataEngineClient = dataEngineClient;
-            SignatureEngineClient = signatureEngineClient;
             Logger = ServiceLookup.CreateLogger(GetType());
         }
 
@@ -44,15 +42,11 @@ namespace Pegasus.Client.Modules.AppBase
 
         protected IMeasureEngineClient MeasureEngineClient { get; }
 
-        protected IRegionManager RegionManager { get; }
-
         protected IEventAggregator EventAggregator { get; }
 
         protected IDialogService DialogService { get; }
 
         protected IDataEngineClient DataEngineClient { get; }
-
-        protected ISignatureEngineClient SignatureEngineClient { get; }
 
         protected ILogger Logger { get; }
 

@@ -66,11 +66,8 @@ namespace Pegasus.Client.Modules.AppBase
             IDialogService dialogService,
             IDataEngineClient dataEngineClient)
         {
-            MeasureEngineClient = measureEngineClient;
             RegionManager = regionManager;
-            EventAggregator = eventAggregator;
             DialogService = dialogService;
-            DataEngineClient = dataEngineClient;
             Logger = ServiceLookup.CreateLogger(GetType());
 
             HeaderViewModel = new HeaderViewModel(
@@ -99,15 +96,9 @@ namespace Pegasus.Client.Modules.AppBase
 
         #region Services
 
-        protected IMeasureEngineClient MeasureEngineClient { get; }
-
         protected IRegionManager RegionManager { get; }
 
-        protected IEventAggregator EventAggregator { get; }
-
         protected IDialogService DialogService { get; }
-
-        protected IDataEngineClient DataEngineClient { get; }
 
         protected ILogger Logger { get; }
 

@@ -15,8 +15,6 @@ namespace Pegasus.Common.Contracts.Instrument.TransferObjects
 
         public string SampleName { get; set; }
 
-        public DateTime MeasuredAt { get; set; }
-
         public bool IsBlank { get; set; }
 
         public bool IsStandard { get; set; }
@@ -26,8 +24,6 @@ namespace Pegasus.Common.Contracts.Instrument.TransferObjects
         public int StandardIndex { get; set; }
 
         public int LastCalibrationIndex { get; set; }
-
-        public int PathLength { get; set; }
 
         public CustomMethodParametersInfo MethodParametersInfo { get; set; }
 

@@ -6,12 +6,12 @@ namespace Pegasus.Client.Core.CommonUI.Dialogs
 {
     /// <summary>
     /// A non-modal popup (blanking, clean and load the sample): a title and a message. Only one popup is
-    /// up at a time: the newest view model is <see cref="Current"/>, which the popup layer closes.
+    /// up at a time: the newest view model is the current one, which the popup layer closes.
     /// In: "Title", "Message". OK closes with ButtonResult.OK.
     /// </summary>
     public class PopupDialogViewModel : DialogViewModelBase
     {
-        private static readonly object CurrentLock = new object();
+        private static readonly object _currentLock = new object();
         private static PopupDialogViewModel _current;
 
         private string _message = string.Empty;
@@ -22,23 +22,9 @@ namespace Pegasus.Client.Core.CommonUI.Dialogs
         public PopupDialogViewModel()
         {
             OkCommand = new DelegateCommand(() => Close(ButtonResult.OK));
-            lock (CurrentLock)
+            lock (_currentLock)
             {
                 _current = this;
-            }
-        }
-
-        /// <summary>
-        /// The popup shown last and not yet closed, or null.
-        /// </summary>
-        public static PopupDialogViewModel Current
-        {
-            get
-            {
-                lock (CurrentLock)
-                {
-                    return _current;
-                }
             }
         }
 
@@ -62,7 +48,7 @@ namespace Pegasus.Client.Core.CommonUI.Dialogs
         public static void CloseCurrent()
         {
             PopupDialogViewModel current;
-            lock (CurrentLock)
+            lock (_currentLock)
             {
                 current = _current;
                 _current = null;
@@ -84,7 +70,7 @@ namespace Pegasus.Client.Core.CommonUI.Dialogs
         /// <inheritdoc/>
         public override void OnDialogClosed()
         {
-            lock (CurrentLock)
+            lock (_currentLock)
             {
                 if (ReferenceEquals(_current, this))
                 {

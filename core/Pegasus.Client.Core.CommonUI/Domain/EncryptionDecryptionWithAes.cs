@@ -13,28 +13,7 @@ namespace Pegasus.Client.Core.Domain.DataShuffle
         private const int IvLength = 16;
 
         /// <summary>
-        /// Encrypts UTF-8 text into base64 cipher text with a new random IV. Null gives null.
-        /// </summary>
-        public static string EncryptString(string key, string plainText)
-        {
-            if (plainText == null)
-            {
-                return null;
-            }
-
-            using (var aes = CreateAes(key))
-            {
-                aes.GenerateIV();
-                byte[] cipher = aes.EncryptCbc(Encoding.UTF8.GetBytes(plainText), aes.IV);
-                byte[] data = new byte[IvLength + cipher.Length];
-                aes.IV.CopyTo(data, 0);
-                cipher.CopyTo(data, IvLength);
-                return Convert.ToBase64String(data);
-            }
-        }
-
-        /// <summary>
-        /// Decrypts text made by EncryptString with the same key. Text that is not such cipher text
+        /// Decrypts such cipher text (UTF-8 text) with the same key. Text that is not such cipher text
         /// (e.g. a plain exported file) comes back unchanged.
         /// </summary>
         public static string DecryptString(string key, string cipherText)

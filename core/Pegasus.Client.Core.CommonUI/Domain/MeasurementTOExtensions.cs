@@ -32,7 +32,6 @@ namespace Pegasus.Client.Core.Domain.DataExtraction
             {
                 Id = measurementTo.Id,
                 SampleName = measurementTo.SampleName,
-                MeasuredAt = measurementTo.MeasuredAt,
                 IsBlank = measurementTo.IsBlank,
                 IsStandard = measurementTo.IsStandard,
                 IsSample = measurementTo.IsSample,

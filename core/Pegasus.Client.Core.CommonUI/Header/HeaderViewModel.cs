@@ -1,5 +1,4 @@
 using NanoDropOne.Clients.Core.Interfaces.Security;
-using Pegasus.Client.Core.Infrastructure;
 using Pegasus.Client.Core.Infrastructure.Services;
 using Pegasus.Client.Core.Resources.Localization;
 using Pegasus.Common.Contracts.Instrument;
@@ -43,12 +42,9 @@ namespace Pegasus.Client.Core.CommonUI.Header
         }
 
         /// <summary>
-        /// Where the instrument measures, from the instrument configuration; without one, from
-        /// GlobalSettings.UseCuvette.
+        /// Where the instrument measures, from the instrument configuration.
         /// </summary>
-        public MeasurementLocation Location =>
-            _instrumentConfigClient?.Location
-            ?? (GlobalSettings.UseCuvette ? MeasurementLocation.Cuvette : MeasurementLocation.Pedestal);
+        public MeasurementLocation Location => _instrumentConfigClient.Location;
 
         /// <summary>
         /// The name part of the next measurement's name (e.g. "Sample").

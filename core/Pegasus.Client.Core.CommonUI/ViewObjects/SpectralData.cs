@@ -22,8 +22,6 @@ namespace Pegasus.Client.Core.ViewObjects
 
         public string SampleName { get; set; }
 
-        public DateTime MeasuredAt { get; set; }
-
         public double[] Wavelengths { get; set; }
 
         public double[] Absorbances { get; set; }

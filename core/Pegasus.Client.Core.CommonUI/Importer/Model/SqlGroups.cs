@@ -11,8 +11,6 @@ namespace NanoDropOne.Client.Core.Domain.Importer.Model
         public SqlGroups(IDictionary<string, string> columns)
         {
             Columns = new Dictionary<string, string>(columns ?? new Dictionary<string, string>(), StringComparer.OrdinalIgnoreCase);
-            Columns.TryGetValue("_id", out string id);
-            _id = id;
             if (!Columns.TryGetValue("GroupDataId", out string groupDataId))
             {
                 Columns.TryGetValue("GroupData_id", out groupDataId);
@@ -25,8 +23,6 @@ namespace NanoDropOne.Client.Core.Domain.Importer.Model
         /// Every column as written in the insert (NULL gives null).
         /// </summary>
         public Dictionary<string, string> Columns { get; }
-
-        public string _id { get; }
 
         /// <summary>
         /// Id of the group data row of this group (column GroupDataId, or GroupData_id).
