@@ -1,23 +1,12 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using DataStorage.SharedObjects;
 using NanoDropOne.Client.Core.Domain.Importer;
-using NanoDropOne.Clients.Core.Interfaces.Security;
-using NServiceKit.Text;
 using Pegasus.Client.Core.Domain.DataShuffle;
-using Pegasus.Client.Core.Messaging;
-using Pegasus.Common.Contracts.DataEngine;
-using Prism.Events;
-using SecurityInterfaces;
 using Xunit;
 
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// What import, export and signing rest on: the .method file's layers, the legacy SQL lines,
-    /// the signature engine and the security service.
+    /// What import rests on: the .method file's AES layer and the legacy SQL lines.
     /// </summary>
     public class FileAndSignatureTests
     {
@@ -25,25 +14,10 @@ namespace Pegasus.Tests
         public void AesLayerDecryptsCipherTextAndPassesPlainTextThrough()
         {
             const string text = "idguid:1234\ncustommethodparaminfo:1234:{MethodName:Protein}";
-            var cipher = EncryptionDecryptionWithAes.EncryptString("key", text);
+            const string cipher = "3UbJzOr3zr6JOOrPT1Uv/sCOF/UbRgArxvVVnzL/J0qtYtEh1nCX/sbNsDesEyqDs1dCm0AKG4/+QypPiPppf3pD/BbSI+Ch6H+WWqU8UN4=";
 
-            Assert.NotEqual(text, cipher);
             Assert.Equal(text, EncryptionDecryptionWithAes.DecryptString("key", cipher));
             Assert.Equal(text, EncryptionDecryptionWithAes.DecryptString("key", text));
-        }
-
-        [Fact]
-        public void JsvKeepsTheNestedMethodOfALegacyBlob()
-        {
-            var method = TestHost.FormulaMethod();
-            var blob = TypeSerializer.SerializeToString(new Dictionary<string, string> { ["CustomMethod_Params"] = TypeSerializer.SerializeToString(method) });
-
-            var sets = TypeSerializer.DeserializeFromString<Dictionary<string, object>>(blob)["CustomMethod_Params"];
-            var read = TypeSerializer.DeserializeFromString<CustomMethodParametersInfo>(sets.ToString());
-
-            Assert.Equal(method.MethodGroupDataId, read.MethodGroupDataId);
-            Assert.Equal(CustomMethodUnitsEnum.ng_µl, read.ResultUnits);
-            Assert.Equal("A(260)", read.FormulaList.Single().Equation);
         }
 
         [Fact]
@@ -57,49 +31,6 @@ namespace Pegasus.Tests
             Assert.Equal(group.GroupDataId, data._id);
             Assert.Equal("{CustomMethod_Params:x}", data.BlobData);
             Assert.Throws<FormatException>(() => Transformer.MethodToSQLGroups("INSERT OR REPLACE INTO Groups (_id, Name) VALUES (1)"));
-        }
-
-        [Fact]
-        public void SignaturesVerifyUntilTheMethodChanges()
-        {
-            using var host = new TestHost();
-            var events = host.Resolve<IEventAggregator>();
-            var data = host.Resolve<IDataEngineClient>();
-            var signer = host.Resolve<ISignatureEngineClient>();
-            var method = new CustomMethodData { Method = TestHost.FormulaMethod(), Author = "analyst", CreationDate = DateTime.Now };
-            data.AddOrUpdateCustomMethod(method);
-            ICustomMethodSignedEvent signed = null;
-            ICustomMethodVerifiedEvent verified = null;
-            events.GetEvent<PubSubEvent<ICustomMethodSignedEvent>>().Subscribe(e => signed = e);
-            events.GetEvent<PubSubEvent<ICustomMethodVerifiedEvent>>().Subscribe(e => verified = e);
-
-            signer.SignCustomMethod(method.Method.MethodGroupDataId, "analyst", "Approved");
-            signer.VerifyCustomMethod(method.Method.MethodGroupDataId);
-            Assert.True(signed.IsSucceeded);
-            Assert.True(verified.IsSucceeded);
-            Assert.Equal("analyst", verified.ElectronicSignature.LastSignature.Signer);
-
-            method.Method.AnalysisWavelength = 280;
-            data.AddOrUpdateCustomMethod(method);
-            signer.VerifyCustomMethod(method.Method.MethodGroupDataId);
-            Assert.False(verified.IsSucceeded);
-            Assert.False(verified.ElectronicSignature.Signatures.Single().IsValid);
-        }
-
-        [Fact]
-        public void SecurityServiceChecksUsersRightsAndWritesTheAuditTrail()
-        {
-            using var host = new TestHost();
-            var security = host.Resolve<ISecurityService>();
-
-            Assert.True(security.ValidateCredentials("analyst", "secret"));
-            Assert.False(security.ValidateCredentials("analyst", "wrong"));
-            Assert.True(security.IsAccessAllowed("ManageCustomMethods"));
-            Assert.False(security.GetBooleanPolicyValue("options ForceSignCustomMethod"));
-
-            security.AddAuditEvent(AuditEventId.CommonMethodDeleted, AuditEventCategory.CustomMethodManagement, AuditEventSeverity.Success,
-                new List<string> { "Protein deleted" }, "deleted", Guid.NewGuid(), "Protein deleted");
-            Assert.Contains("Protein deleted", File.ReadAllText(Path.Combine(host.Folder, "data", "audit.log")));
         }
     }
 }

@@ -15,10 +15,22 @@ namespace Pegasus.Tests
     /// </summary>
     public class RunTests
     {
-        private static CustomRunViewModel StartRun(TestHost host, DataStorage.SharedObjects.CustomMethodParametersInfo method)
+        /// <summary>
+        /// Opens a run of the method; with <paramref name="measurements"/>, measures the blank and that many more.
+        /// </summary>
+        private static CustomRunViewModel StartRun(TestHost host, DataStorage.SharedObjects.CustomMethodParametersInfo method, int measurements = -1)
         {
             var viewModel = host.Resolve<CustomRunViewModel>();
             ((INavigationAware)viewModel).OnNavigatedTo(TestHost.RunOf(method));
+            if (measurements >= 0)
+            {
+                viewModel.BlankCommand.Execute();
+                for (var i = 0; i < measurements; i++)
+                {
+                    viewModel.MeasureCommand.Execute();
+                }
+            }
+
             return viewModel;
         }
 
@@ -26,11 +38,7 @@ namespace Pegasus.Tests
         public void FormulaRunMeasuresBlankThenSamplesWithTheirResultColumns()
         {
             using var host = new TestHost();
-            var run = StartRun(host, TestHost.FormulaMethod());
-
-            run.BlankCommand.Execute();
-            run.MeasureCommand.Execute();
-            run.MeasureCommand.Execute();
+            var run = StartRun(host, TestHost.FormulaMethod(), 2);
 
             Assert.Equal(new[] { "A(260)", "Concentration (ng/μl)", "A260" }, run.DynamicColumnNames);
             Assert.True(run.SpectralDataList[0].IsBlank);
@@ -53,9 +61,7 @@ namespace Pegasus.Tests
         {
             using var host = new TestHost();
             var method = TestHost.FormulaMethod();
-            var run = StartRun(host, method);
-            run.BlankCommand.Execute();
-            run.MeasureCommand.Execute();
+            var run = StartRun(host, method, 1);
             run.BlankCommand.Execute();
             run.MeasureCommand.Execute();
             run.EndCommand.Execute();
@@ -69,13 +75,7 @@ namespace Pegasus.Tests
         public void StandardsRunDrawsTheCurveAndReadsSamplesFromIt()
         {
             using var host = new TestHost();
-            var run = StartRun(host, TestHost.StandardsMethod());
-
-            run.BlankCommand.Execute();
-            for (var i = 0; i < 4; i++)
-            {
-                run.MeasureCommand.Execute();
-            }
+            var run = StartRun(host, TestHost.StandardsMethod(), 4);
 
             var standards = run.SpectralDataList.Where(r => r.IsStandard).ToList();
             Assert.Equal(new[] { 0, 1, 2 }, standards.Select(s => s.StandardIndex));
@@ -97,15 +97,7 @@ namespace Pegasus.Tests
             using var host = new TestHost();
             // A third-order fit needs four standards, so three give no valid curve.
             var method = TestHost.StandardsMethod(DataStorage.SharedObjects_S.CurveTypeEnum.ThirdOrderPoly);
-            var run = StartRun(host, method);
-
-            run.BlankCommand.Execute();
-            for (var i = 0; i < 3; i++)
-            {
-                run.MeasureCommand.Execute();
-            }
-
-            run.MeasureCommand.Execute();
+            var run = StartRun(host, method, 4);
 
             Assert.DoesNotContain(run.SpectralDataList, r => r.IsSample);
             Assert.Equal(Strings.strCurveInvalid, run.HeaderViewModel.MeasurementInfo);
@@ -125,10 +117,7 @@ namespace Pegasus.Tests
         public void ReMeasuringAStandardReplacesItsRowInPlace()
         {
             using var host = new TestHost();
-            var run = StartRun(host, TestHost.StandardsMethod());
-            run.BlankCommand.Execute();
-            run.MeasureCommand.Execute();
-            run.MeasureCommand.Execute();
+            var run = StartRun(host, TestHost.StandardsMethod(), 2);
             var old = run.SpectralDataList[2];
 
             run.SelectedSpectralData = old;
@@ -149,10 +138,7 @@ namespace Pegasus.Tests
         public void DeletingRowsRemovesThemAndTheirMeasurements()
         {
             using var host = new TestHost();
-            var run = StartRun(host, TestHost.FormulaMethod());
-            run.BlankCommand.Execute();
-            run.MeasureCommand.Execute();
-            run.MeasureCommand.Execute();
+            var run = StartRun(host, TestHost.FormulaMethod(), 2);
             var deleted = run.SpectralDataList[1];
 
             run.SelectedSpectralData = deleted;
@@ -168,12 +154,7 @@ namespace Pegasus.Tests
         public void StoredRunLoadsIntoTheHistoryView()
         {
             using var host = new TestHost();
-            var live = StartRun(host, TestHost.StandardsMethod());
-            live.BlankCommand.Execute();
-            for (var i = 0; i < 4; i++)
-            {
-                live.MeasureCommand.Execute();
-            }
+            var live = StartRun(host, TestHost.StandardsMethod(), 4);
 
             var liveResult = live.SpectralDataList.Single(r => r.IsSample).QuantResultValues[1];
             live.EndCommand.Execute();
