@@ -13,7 +13,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Method validation, the equation checker and the two editors' validation, save and save as.
+    /// Method validation, the equation checker and the two editors' validation, save, save as and sign.
     /// </summary>
     public class MethodTests
     {
@@ -110,6 +110,27 @@ namespace Pegasus.Tests
             var stored = Stored(host);
             Assert.Equal(new[] { "Protein", "Protein copy" }, stored.Select(m => m.Method.MethodName).OrderBy(n => n));
             Assert.NotEqual(stored[0].Method.MethodGroupDataId, stored[1].Method.MethodGroupDataId);
+        }
+
+        [Fact]
+        public void SignCommandSignsTheStoredMethod()
+        {
+            using var host = new TestHost();
+            var editor = host.Resolve<CustomEditorViewModel>();
+            editor.ExistingMethodDic = new Dictionary<string, string>();
+            editor.MethodName = "Protein";
+            editor.SaveCommand.Execute();
+            host.Dialogs.Answer = (name, parameters) =>
+                new DialogResult(ButtonResult.OK, new DialogParameters { { "VerifyResult", true }, { "Username", "analyst" }, { "ReasonString", "Approved" } });
+
+            editor.SignCommand.Execute();
+
+            Assert.Equal(new[] { DialogNames.SignDialog, DialogNames.NotificationDialog }, host.Dialogs.Shown);
+            ICustomMethodVerifiedEvent verified = null;
+            host.Resolve<Prism.Events.IEventAggregator>().GetEvent<Prism.Events.PubSubEvent<ICustomMethodVerifiedEvent>>().Subscribe(e => verified = e);
+            host.Resolve<ISignatureEngineClient>().VerifyCustomMethod(Stored(host).Single().Method.MethodGroupDataId);
+            Assert.True(verified.IsSucceeded);
+            Assert.Equal(("analyst", "Approved"), (verified.ElectronicSignature.LastSignature.Signer, verified.ElectronicSignature.LastSignature.Reason));
         }
 
         [Fact]
