@@ -197,8 +197,13 @@ namespace Pegasus.Client.Modules.CustomMethod
         {
             foreach (CustomSpectralData spectralData in ViewModel.SelectedSpectralDataList.Select(i => i).ToList())
             {
-                // Points are removed only when the first two result values parse as numbers, which
-                // are the x and y used when plotting.
+                // Points are removed only when the first two result values exist and parse as
+                // numbers, which are the x and y used when plotting; a blank row holds none.
+                if (spectralData.QuantResultValues.Count < 2)
+                {
+                    continue;
+                }
+
                 bool isSuccessX = double.TryParse(spectralData.QuantResultValues[0].ToString(), out double x);
                 bool isSuccessY = double.TryParse(spectralData.QuantResultValues[1].ToString(), out double y);
                 if (isSuccessX && isSuccessY)
@@ -356,9 +361,9 @@ namespace Pegasus.Client.Modules.CustomMethod
             if (CurrentSpectralData.IsSample && !CurrentSpectralData.IsStandard && CurrentSpectralData.QuantResultValues.Count >= 2)
             {
                 double.TryParse(CurrentSpectralData.QuantResultValues[0].ToString(), out double x);
-                double.TryParse(CurrentSpectralData.QuantResultValues[1].ToString(), out double y);
+                bool isSuccessY = double.TryParse(CurrentSpectralData.QuantResultValues[1].ToString(), out double y);
                 // Points with x at or below zero, or with y left unparsed, are not drawn.
-                if (x > 0 && y > double.MinValue)
+                if (x > 0 && isSuccessY && y > double.MinValue)
                 {
                     CurveModel.AddSampleScatterPoints(x, y);
                     CurveModel.Annotations.Clear();

@@ -128,15 +128,12 @@ namespace Pegasus.Client.Modules.CustomMethod
                 foreach (var spectralData in samples)
                 {
                     var result = spectralData.QuantResultValues;
-                    // Only the first element is type-checked, yet result[1] is read below, so a
-                    // sample result needs at least two values whenever the first one is a double.
-                    if (result.Count > 0 && result[0] is double)
+                    // A sample is drawn from its first two values, X a double and Y a number.
+                    if (result.Count > 1 && result[0] is double)
                     {
-                        // A failed parse leaves the value at 0, which still passes the MinValue
-                        // check below, so an unparsable value is drawn at zero.
                         double.TryParse(result[0].ToString(), out var sampleX);
-                        double.TryParse(result[1].ToString(), out var sampleY);
-                        if (sampleX > double.MinValue && sampleY > double.MinValue)
+                        bool isParsedY = double.TryParse(result[1].ToString(), out var sampleY);
+                        if (isParsedY && sampleX > double.MinValue && sampleY > double.MinValue)
                         {
                             EquationHelper.AddMeasurementPointGuides(CurveModel, sampleX, sampleY);
                         }

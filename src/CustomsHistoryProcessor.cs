@@ -145,9 +145,8 @@ namespace Pegasus.Client.Modules.CustomMethod
             {
                 datas.Clear();
                 datas.AddRange(spectralData.QuantResultValues);
-                // Element 1 is read whenever element 0 exists, so sample values are expected to
-                // come as an X, Y pair.
-                if (datas.Count > 0 && double.TryParse(datas[0].ToString(), out var sampleX) && double.TryParse(datas[1].ToString(), out var sampleY))
+                // Sample values are read as an X, Y pair.
+                if (datas.Count > 1 && double.TryParse(datas[0].ToString(), out var sampleX) && double.TryParse(datas[1].ToString(), out var sampleY))
                 {
                     // Samples with an X of 0 or less are not plotted.
                     if (sampleX > 0)

@@ -151,6 +151,18 @@ namespace Pegasus.Tests
         }
 
         [Fact]
+        public void DeletingTheBlankOfAStandardsRunRemovesIt()
+        {
+            using var host = new TestHost();
+            var run = StartRun(host, TestHost.StandardsMethod(), 1);
+            var blank = run.SelectedSpectralData = run.SpectralDataList[0];
+
+            run.DeleteCommand.Execute();
+
+            Assert.DoesNotContain(blank, run.SpectralDataList);
+        }
+
+        [Fact]
         public void StoredRunLoadsIntoTheHistoryView()
         {
             using var host = new TestHost();
