@@ -828,6 +828,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                     _resultUnits = (CustomMethodUnitsEnum)_selectedResultUnitsIndex;
                     MolecularWeightRequired = MethodValidation.IsMolecularWeightRequired(_resultUnits, _extCoeffUnits, _userFactorUnits, _useExtCoeff);
                     ValidateMethod();
+                    RaisePropertyChanged(nameof(ResultUnits));
                 }
             }
         }

@@ -673,7 +673,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             var descList = new List<string> { event_Desc1, event_Desc2, event_Desc3 };
             GlobalSettings.SecurityService.AddAuditEvent(
                 AuditEventId.CustomMethodWasRecorded, //event_Id
-                AuditEventCategory.ActionFailed, //event_category 
+                AuditEventCategory.CustomMethodManagement, //event_category 
                 AuditEventSeverity.HighCritical, //event_severity
                 descList,
                 event_Desc3, //event_description
@@ -1522,6 +1522,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                 {
                     _resultUnits = (CustomMethodUnitsEnum)_selectedResultUnitsIndex;
                     ValidateMethod();
+                    RaisePropertyChanged("ResultUnits");
                     RaisePropertyChanged("StandardConcHeader");
                 }
             }
@@ -1858,6 +1859,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             if (dialog.DialogResult.HasValue && dialog.DialogResult.Value)
             {
                 AddEquation(dialog.EquationNameTextBox.Text, dialog.EquationTextBox.Text, dialog.EquationUnitsTextBox.Text);
+                ValidateMethod();
             }
         }
 

@@ -80,7 +80,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                     ErrorMessage.Text += "\n" + errorString;
             }
             else
-                ErrorMessage.Text = Strings.EquationNameEmpty;
+                ErrorMessage.Text += (ErrorMessage.Text.Length == 0 ? "" : "\n") + Strings.EquationNameEmpty;
         }
     }
 }
