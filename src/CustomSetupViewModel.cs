@@ -1233,6 +1233,12 @@ namespace Pegasus.Client.Modules.CustomMethod
                 strData += strSign;
             }
 
+            // An earlier export marked the file read-only; the save dialog has confirmed the overwrite.
+            if (File.Exists(fileName))
+            {
+                new FileInfo(fileName).IsReadOnly = false;
+            }
+
             File.WriteAllText(fileName, strData, Encoding.UTF8);
 
             FileInfo file = new FileInfo(fileName)
