@@ -109,9 +109,9 @@ namespace Pegasus.Client.Modules.CustomMethod
 
         private bool CanReMeasureStandard()
         {
-            // Re-measuring is allowed only before any sample exists, while a row is selected and no
-            // measurement is running. This keeps the curve from changing under quantified samples.
-            return !ViewModel.SpectralDataList.Any(i => i.IsSample) && ViewModel.SelectedSpectralData != null && !IsMeasuring;
+            // Re-measuring is allowed only before any sample exists, while a standard is selected and
+            // no measurement is running. This keeps the curve from changing under quantified samples.
+            return !ViewModel.SpectralDataList.Any(i => i.IsSample) && ViewModel.SelectedSpectralData != null && ViewModel.SelectedSpectralData.IsStandard && !IsMeasuring;
         }
 
         private void ReMeasureStandard()

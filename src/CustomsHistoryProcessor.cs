@@ -101,12 +101,12 @@ namespace Pegasus.Client.Modules.CustomMethod
             var standards = CustomRunViewModel.SpectralDataList.Where(x => x.IsStandard).OrderBy(x => x.StandardIndex).ToList();
 
             // Without samples the curve is read from the last standard, which holds them all.
-            var sampleIndex = standards.Count - 1;
+            var sampleIndex = standards.Last().StandardIndex;
             if (CustomRunViewModel.SpectralDataList.Any(x => x.IsSample))
             {
                 // The standard to read the curve from is chosen by the first sample's last
-                // calibration index, with negative values treated as 0. The index is used directly
-                // on the ordered standards list, so it must be below the number of standards.
+                // calibration index, with negative values treated as 0; where that standard was
+                // deleted, the last one is read.
                 sampleIndex = CustomRunViewModel.SpectralDataList.First(x => x.IsSample).LastCalibrationIndex;
                 if (sampleIndex < 0)
                 {
@@ -114,7 +114,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                 }
             }
 
-            var sampleSpectralData = standards[sampleIndex];
+            var sampleSpectralData = standards.FirstOrDefault(x => x.StandardIndex == sampleIndex) ?? standards.Last();
             var result = sampleSpectralData.GetStandardAnalysisResult(sampleSpectralData.QuantResultList, out List<double> customResultDataList, out List<double> absDataList);
             if (result.Count == 0)
                 return;
@@ -124,13 +124,13 @@ namespace Pegasus.Client.Modules.CustomMethod
                 return;
             }
 
-            // Each standard's values are replaced with [absorbance, result] at its position, so
-            // the two returned lists need at least as many entries as there are standards.
+            // Each standard's values are replaced with [absorbance, result] at its standard index, so
+            // the two returned lists need an entry for every standard index.
             for (var i = 0; i < standards.Count; i++)
             {
                 standards[i].QuantResultValues.Clear();
-                standards[i].QuantResultValues.Add(absDataList[i]);
-                standards[i].QuantResultValues.Add(customResultDataList[i]);
+                standards[i].QuantResultValues.Add(absDataList[standards[i].StandardIndex]);
+                standards[i].QuantResultValues.Add(customResultDataList[standards[i].StandardIndex]);
             }
 
             // FirstSampleSpectralData must already be set at this point, because its method

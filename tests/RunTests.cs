@@ -34,6 +34,19 @@ namespace Pegasus.Tests
             return viewModel;
         }
 
+        /// <summary>
+        /// Ends the run and opens its stored experiment in the history view.
+        /// </summary>
+        private static CustomRunViewModel OpenHistory(TestHost host, CustomRunViewModel live)
+        {
+            live.EndCommand.Execute();
+            var experiment = host.Resolve<IDataEngineClient>().GetExperiments().Single();
+            var history = host.Resolve<CustomRunViewModel>();
+            ((INavigationAware)history).OnNavigatedTo(new NavigationContext("CustomRunView",
+                new NavigationParameters { { "LoadedExperiment", experiment } }));
+            return history;
+        }
+
         [Fact]
         public void FormulaRunMeasuresBlankThenSamplesWithTheirResultColumns()
         {
@@ -120,6 +133,9 @@ namespace Pegasus.Tests
             var run = StartRun(host, TestHost.StandardsMethod(), 2);
             var old = run.SpectralDataList[2];
 
+            // The blank is no standard to re-measure.
+            run.SelectedSpectralData = run.SpectralDataList[0];
+            Assert.False(run.ReStandardCommand.CanExecute());
             run.SelectedSpectralData = old;
             Assert.True(run.ReStandardCommand.CanExecute());
             run.ReStandardCommand.Execute();
@@ -169,11 +185,7 @@ namespace Pegasus.Tests
             var live = StartRun(host, TestHost.StandardsMethod(), 4);
 
             var liveResult = live.SpectralDataList.Single(r => r.IsSample).QuantResultValues[1];
-            live.EndCommand.Execute();
-            var experiment = host.Resolve<IDataEngineClient>().GetExperiments().Single();
-            var history = host.Resolve<CustomRunViewModel>();
-            ((INavigationAware)history).OnNavigatedTo(new NavigationContext("CustomRunView",
-                new NavigationParameters { { "LoadedExperiment", experiment } }));
+            var history = OpenHistory(host, live);
 
             Assert.True(history.IsFromHistory);
             Assert.Equal(5, history.SpectralDataList.Count);
@@ -181,6 +193,21 @@ namespace Pegasus.Tests
             Assert.Equal(new[] { "A(260)", "Concentration (ng/μl)", "A260" }, history.DynamicColumnNames);
             var sample = history.SpectralDataList.Single(r => r.IsSample);
             Assert.Equal((double)liveResult, (double)sample.QuantResultValues[1], 9);
+            Assert.Contains(history.CurveModel.Series, s => s is LineSeries);
+        }
+
+        [Fact]
+        public void AStoredRunWithADeletedStandardLoadsEachStandardWithItsOwnValues()
+        {
+            using var host = new TestHost();
+            var live = StartRun(host, TestHost.StandardsMethod(), 3);
+            live.SelectedSpectralData = live.SpectralDataList[1];
+            live.DeleteCommand.Execute();
+            live.MeasureCommand.Execute();
+
+            var history = OpenHistory(host, live);
+
+            Assert.Equal(new[] { 2d, 4d }, history.SpectralDataList.Where(r => r.IsStandard).Select(s => (double)s.QuantResultValues[1]));
             Assert.Contains(history.CurveModel.Series, s => s is LineSeries);
         }
     }

@@ -409,7 +409,7 @@ namespace Pegasus.Client.Modules.AppBase
 
         private bool CanDelete()
         {
-            return _isRunOpen && !IsFromHistory && SelectedSpectralDataList.Count > 0;
+            return _isRunOpen && !IsFromHistory && SelectedSpectralDataList.Count > 0 && AppProcessor?.IsMeasuring != true;
         }
 
         private void End()
