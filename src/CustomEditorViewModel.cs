@@ -1456,6 +1456,8 @@ namespace Pegasus.Client.Modules.CustomMethod
             MethodName = newMethodName;
 
             MethodGroupDataId = Guid.NewGuid();
+            // The copy is a new method, and is audited as created.
+            EditingExistingMethod = false;
             SaveMethod();
         }
 

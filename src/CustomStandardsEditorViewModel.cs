@@ -586,8 +586,9 @@ namespace Pegasus.Client.Modules.CustomMethod
             MethodName = newMethodName;
 
             // A new id makes Save As store a separate method instead of overwriting the one being
-            // edited.
+            // edited; the copy is a new method, and is audited as created.
             MethodGroupDataId = Guid.NewGuid();
+            EditingExistingMethod = false;
             SaveMethod();
         }
 

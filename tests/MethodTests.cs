@@ -103,10 +103,13 @@ namespace Pegasus.Tests
             editor.MethodName = "Protein";
             editor.SaveCommand.Execute();
             host.Dialogs.Answer = (name, parameters) => new DialogResult(ButtonResult.OK, new DialogParameters { { "MethodName", "Protein copy" } });
+            // As when the list opens a stored method for editing.
+            editor.EditingExistingMethod = true;
 
             editor.SaveAsCommand.Execute();
 
             Assert.Contains(DialogNames.MethodSaveAsDialog, host.Dialogs.Shown);
+            Assert.Contains(System.IO.File.ReadAllLines(System.IO.Path.Combine(host.Folder, "data", "audit.log")), l => l.Contains("Protein copy") && l.Contains("was created."));
             var stored = Stored(host);
             Assert.Equal(new[] { "Protein", "Protein copy" }, stored.Select(m => m.Method.MethodName).OrderBy(n => n));
             Assert.NotEqual(stored[0].Method.MethodGroupDataId, stored[1].Method.MethodGroupDataId);
