@@ -793,7 +793,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                 {
                     isOldversion = true;
                 }
-                else if (originalData.ToUpperInvariant().IndexOf("VALUES".ToUpperInvariant()) > -1)
+                else if (!originalData.StartsWith("idguid:") && originalData.ToUpperInvariant().IndexOf("VALUES".ToUpperInvariant()) > -1)
                 {
                     isOldversion = true;
                 }
@@ -1509,7 +1509,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                 if (result.Result == ButtonResult.Cancel)
                 {
                     var message =
-                        $@"The signature for custom method ""{SelectedMethod.Method.MethodName}"" is cancelled.";
+                        $@"The signature for custom method ""{((CustomMethodData)_signContext["CustomMethod"]).Method.MethodName}"" is cancelled.";
                     List<string> msgs = new List<string> { message, "", "" };
                     GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.CustomMethodSigned,
                         AuditEventCategory.Signature, AuditEventSeverity.Success,
@@ -1926,6 +1926,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                 
                 StrCurveType = MethodValidation.GetCurveFitTypeString(methodInfo.CurveType);
                 _analysisWavelengthCorrectionTypeString = MethodValidation.GetCustomAnalysisCorrectionString(methodInfo.AnalysisCorrection);
+                AnalysisWavelengthCorrectionRange = string.Empty;
                 if (methodInfo.AnalysisWavelengthSelected)
                 {
                     if (methodInfo.AnalysisCorrection == AnalysisCorrectionEnum.CUSTOM_ANALYSIS_CORRECTION_SINGLE)
