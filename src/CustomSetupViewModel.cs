@@ -390,7 +390,7 @@ namespace Pegasus.Client.Modules.CustomMethod
 
             var message = $@"Custom method ""{((CustomMethodData)_signContext["CustomMethod"]).Method.MethodName}"" was imported.";
             List<string> msgs = new List<string> { message, "", "" };
-            GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.CustomMethodSigned, AuditEventCategory.CustomMethodManagement, AuditEventSeverity.Success,
+            GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.CustomMethodWasRecorded, AuditEventCategory.CustomMethodManagement, AuditEventSeverity.Success,
                 msgs, "", Guid.NewGuid(),
                 "Import");
 
@@ -1249,7 +1249,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             var message =
                 $@"Custom method ""{((CustomMethodData)_signContext["CustomMethod"]).Method.MethodName}"" was exported.";
             List<string> msgs = new List<string> { message, "", "" };
-            GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.CustomMethodSigned,
+            GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.CustomMethodExported,
                 AuditEventCategory.CustomMethodManagement, AuditEventSeverity.Success,
                 msgs, "", Guid.NewGuid(),
                 "Export");

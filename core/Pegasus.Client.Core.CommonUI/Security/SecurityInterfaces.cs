@@ -15,7 +15,8 @@ namespace SecurityInterfaces
         CustomMethodSigningFailed = 2,
         SigningFailure = CustomMethodSigningFailed,
         CustomMethodSigningError = 3,
-        CommonMethodDeleted = 4
+        CommonMethodDeleted = 4,
+        CustomMethodExported = 5
     }
 
     /// <summary>
