@@ -249,7 +249,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             // Enum values 0 to 5 are the molarity units; every higher value, including %, IU and
             // the weight units, counts as weight. This relies on CustomMethodUnitsEnum following
             // the same order as the list filled in SetUnitsValues.
-            return (int)units <= 5 ? UnitsMolarityGroup : UnitsWeightGroup;
+            return units <= CustomMethodUnitsEnum.nM ? UnitsMolarityGroup : UnitsWeightGroup;
         }
 
         private bool _isValid;
@@ -373,7 +373,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             {
                 // Input is cut to 50 characters before sanitizing, so the stored name can be
                 // shorter than 50. A null value throws here.
-                var name = value.Length > 50 ? value.Substring(0, 50) : value;
+                var name = value.Length > MethodNameDialogViewModelBase.MaxMethodNameLength ? value.Substring(0, MethodNameDialogViewModelBase.MaxMethodNameLength) : value;
                 _methodName = FilePathSanitizer.RemoveIllegalCharFromFileName(name);
 
                 // Whitespace-only names count as unset. The name is trimmed only when the info

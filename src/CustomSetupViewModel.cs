@@ -966,7 +966,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             string newMethodName = customMethodParametersInfo.MethodName;
             bool isOverwrite;
 
-            if (newMethodName.Length > 50) // File/GroupData limits the name length to 50 characters.
+            if (newMethodName.Length > MethodNameDialogViewModelBase.MaxMethodNameLength) // File/GroupData limits the name length to 50 characters.
             {
                 if (!ShowOverwriteDialog(customMethodParametersInfo.MethodName, out newMethodName, out isOverwrite))
                 {

@@ -82,7 +82,7 @@ namespace Pegasus.Client.Modules.CustomMethod
         /// Initial value only. ResetToDefault overwrites it with (int)ResultUnits before the view
         /// is shown.
         /// </summary>
-        private int _selectedResultUnitsIndex = 13;
+        private int _selectedResultUnitsIndex = (int)CustomMethodUnitsEnum.ng_µl;
         private EquationInfo _analysisEquation;
         private string _standardConcHeader;
         private bool _autoPathlength;
@@ -993,7 +993,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             {
                 // Cut to 50 characters first, then illegal file name characters are removed, so
                 // the stored name can end up shorter than 50.
-                string s = value.Length > 50 ? value.Substring(0, 50) : value;
+                string s = value.Length > MethodNameDialogViewModelBase.MaxMethodNameLength ? value.Substring(0, MethodNameDialogViewModelBase.MaxMethodNameLength) : value;
                 _methodName = FilePathSanitizer.RemoveIllegalCharFromFileName(s);
                 // True only if something other than whitespace remains after sanitizing.
                 MethodNameSet = !string.IsNullOrEmpty(_methodName?.Trim());
