@@ -212,9 +212,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             // CustomEquations.
             foreach (var eq in CustomEquations)
             {
-                var data = eq;
-                data.Equation = eq.Equation;
-                equationList.Add(data);
+                equationList.Add(eq);
             }
             methodObj.FormulaList = equationList;
             return methodObj;
@@ -1096,9 +1094,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                 return;
             }
 
-            string equatiotText = SelectedEquation.Equation;
-
-            var editor = new FormulaEditorDialog(new FormulaEditorViewModel(MeasurementStartWavelength, MeasurementEndWavelength) { EquationName = SelectedEquation.EquationName, EquationText = equatiotText, EquationUnits = SelectedEquation.Units });
+            var editor = new FormulaEditorDialog(new FormulaEditorViewModel(MeasurementStartWavelength, MeasurementEndWavelength) { EquationName = SelectedEquation.EquationName, EquationText = SelectedEquation.Equation, EquationUnits = SelectedEquation.Units });
             editor.ShowDialog();
             if (!(editor.DialogResult.HasValue && (bool)editor.DialogResult))
             {

@@ -195,7 +195,7 @@ namespace Pegasus.Client.Modules.CustomMethod
 
         protected override void PreDeleteSample()
         {
-            foreach (CustomSpectralData spectralData in ViewModel.SelectedSpectralDataList.Select(i => i).ToList())
+            foreach (CustomSpectralData spectralData in ViewModel.SelectedSpectralDataList.ToList())
             {
                 // Points are removed only when the first two result values exist and parse as
                 // numbers, which are the x and y used when plotting; a blank row holds none.

@@ -447,7 +447,7 @@ namespace Pegasus.Client.Modules.CustomMethod
 
                 if (message.IsSucceeded)
                 {
-                    _signContext["Signatures"] = ((IVerifiedEvent)message).ElectronicSignature.Signatures;
+                    _signContext["Signatures"] = message.ElectronicSignature.Signatures;
                     var dialog = new SaveFileDialog
                     {
                         Filter = $"{Strings.CustomMethod} (*.method)|*.method",
@@ -465,15 +465,15 @@ namespace Pegasus.Client.Modules.CustomMethod
 
             if (message.IsSucceeded)
             {
-                if (((IVerifiedEvent)message).ElectronicSignature.Signatures.Any())
+                if (message.ElectronicSignature.Signatures.Any())
                 {
                     var parameters = new DialogParameters();
                     parameters.Add("Title", Strings.SignatureLog);
                     parameters.Add("Name", SelectedMethod.Method.MethodName);
-                    parameters.Add("Signatures", ((IVerifiedEvent)message).ElectronicSignature.Signatures?
+                    parameters.Add("Signatures", message.ElectronicSignature.Signatures?
                                                                            .OrderByDescending(r => r.SignAt)
                                                                            .ToList());
-                    parameters.Add("Signed", ((IVerifiedEvent)message).ElectronicSignature.LastSignature.IsValid);
+                    parameters.Add("Signed", message.ElectronicSignature.LastSignature.IsValid);
 
                     Application.Current.Dispatcher.RunOnUI(() =>
                     {
@@ -645,8 +645,6 @@ namespace Pegasus.Client.Modules.CustomMethod
                 "PegasusDashboardView",
                 (nr) =>
                 {
-                    var exception = nr.Error;
-                    var res = nr.Result;
                 });
         }
 
@@ -939,12 +937,12 @@ namespace Pegasus.Client.Modules.CustomMethod
 
                 if (GlobalSettings.HasNoSecurity || signature == null)
                 {
-                    SaveMethodToDB((CustomMethodData)_signContext["CustomMethod"]);
+                    SaveMethodToDB(method);
                 }
                 else
                 {
                     _eventAggregator.GetEvent<PubSubEvent<IImportingCustomMethodVerifiedEvent>>().Subscribe(HandleImportingVerifiedEvent);
-                    SignatureEngineClient.VerifyImportingCustomMethod((CustomMethodData)_signContext["CustomMethod"], signature);
+                    SignatureEngineClient.VerifyImportingCustomMethod(method, signature);
                 }
             }
             catch (Exception)
@@ -1241,10 +1239,7 @@ namespace Pegasus.Client.Modules.CustomMethod
 
             File.WriteAllText(fileName, strData, Encoding.UTF8);
 
-            FileInfo file = new FileInfo(fileName)
-            {
-                IsReadOnly = true
-            };
+            new FileInfo(fileName).IsReadOnly = true;
 
             var message =
                 $@"Custom method ""{((CustomMethodData)_signContext["CustomMethod"]).Method.MethodName}"" was exported.";

@@ -320,9 +320,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             var formulaList = new List<EquationInfo>();
             foreach (var eq in CustomEquations)
             {
-                EquationInfo information = eq;
-                information.Equation = eq.Equation;
-                formulaList.Add(information);
+                formulaList.Add(eq);
 
             }
 

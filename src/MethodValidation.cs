@@ -234,16 +234,14 @@ namespace Pegasus.Client.Modules.CustomMethod
                     string duplicateId = CheckForDuplicateStandardId(method.StandardList);
                     if (!string.IsNullOrEmpty(duplicateId))
                     {
-                        string tooltip = "\r\n  - " + Core.Resources.Localization.Strings.strDuplicateStdId + ": " + duplicateId;
-                        methodValidTooltip += tooltip;
+                        methodValidTooltip += "\r\n  - " + Core.Resources.Localization.Strings.strDuplicateStdId + ": " + duplicateId;
 
                     }
 
                     string duplicateConc = CheckForDuplicateStandardConcentration(method.StandardList);
                     if (!string.IsNullOrEmpty(duplicateConc))
                     {
-                        string tooltip = "\r\n  - " + Core.Resources.Localization.Strings.strDuplicateStdConcentration + ": " + duplicateConc;
-                        methodValidTooltip += tooltip;
+                        methodValidTooltip += "\r\n  - " + Core.Resources.Localization.Strings.strDuplicateStdConcentration + ": " + duplicateConc;
 
                     }
                   
@@ -404,13 +402,9 @@ namespace Pegasus.Client.Modules.CustomMethod
         /// </summary>
         public static bool IsMolecularWeightRequired(CustomMethodUnitsEnum resultUnits, CustomMethodUnitsEnum extCoeffUnits, CustomMethodUnitsEnum factorUnits, bool useExtCoeff)
         {
-            bool mwRequired = false;
-
             var resultUnitsGroup = GetUnitGroupType(resultUnits);
             var factorOrExtCoeffUnitsGroup = GetUnitGroupType(useExtCoeff ? extCoeffUnits : factorUnits);
-            mwRequired = resultUnitsGroup != factorOrExtCoeffUnitsGroup;
-
-            return mwRequired;
+            return resultUnitsGroup != factorOrExtCoeffUnitsGroup;
 
         }
 

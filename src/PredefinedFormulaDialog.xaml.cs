@@ -54,11 +54,10 @@ namespace Pegasus.Client.Modules.CustomMethod
                 {
                     for (int i=0; i< FormulaDataGrid.SelectedItems.Count; i++)
                     {
-                        object obj = FormulaDataGrid.SelectedItems[i];
-                        var sampleIdItem = obj as EquationInfo;
-                        if (sampleIdItem != null)
+                        var formula = FormulaDataGrid.SelectedItems[i] as EquationInfo;
+                        if (formula != null)
                         {
-                            returnList.Add((sampleIdItem));
+                            returnList.Add(formula);
                         }
                     }
                 }
