@@ -184,8 +184,8 @@ namespace Pegasus.Client.Modules.CustomMethod
             methodObj.BaselineCorrection = BaselineCorrection;
             methodObj.AutoPathlength = AutoPathlength;
 
-            double.TryParse(BaselineWavelength, out double valThreshold);
-            methodObj.BaselineWavelength = valThreshold;
+            double.TryParse(BaselineWavelength, out double baselineWavelength);
+            methodObj.BaselineWavelength = baselineWavelength;
 
             methodObj.UseExtCoeff = UseExtCoeff;
 
@@ -197,8 +197,8 @@ namespace Pegasus.Client.Modules.CustomMethod
             methodObj.ExtCoeff = valueEC;
             methodObj.ExtCoeffUnits = ExtCoeffUnits;
 
-            double.TryParse(MolecularWeight, out double val);
-            methodObj.MolecularWeight = val;
+            double.TryParse(MolecularWeight, out double molecularWeight);
+            methodObj.MolecularWeight = molecularWeight;
             methodObj.MolecularWeightUnits = MolecularWeightUnits;
             // The value is stored in Da-scale units. For example, 66.5 kDa is saved as 66500.
             // LoadMethodToEditor divides by 1000 again when the unit is kDa.
@@ -1360,8 +1360,8 @@ namespace Pegasus.Client.Modules.CustomMethod
             }
             catch (Exception)
             {
-                var messageToShow = "Custom method " + curMethodName + ".";
-                var auditDetail = new List<string> { messageToShow, message.Reason, "" };
+                var auditEventMessage = "Custom method " + curMethodName + ".";
+                var auditDetail = new List<string> { auditEventMessage, message.Reason, "" };
                 Pegasus.Client.Core.Infrastructure.GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.SigningFailure, AuditEventCategory.SecurityConfiguration, AuditEventSeverity.Informational, auditDetail, "", Guid.NewGuid(), "Signature");
             }
             finally
@@ -1431,9 +1431,9 @@ namespace Pegasus.Client.Modules.CustomMethod
             parameters.Add("OriginalMethodName", MethodName);
 
             IDialogResult dialogResult = null;
-            _dialogService.ShowMethodSaveAsDialog(parameters, rel =>
+            _dialogService.ShowMethodSaveAsDialog(parameters, result =>
             {
-                dialogResult = rel;
+                dialogResult = result;
             });
 
             // This depends on ShowMethodSaveAsDialog invoking its callback before returning. If

@@ -298,9 +298,9 @@ namespace Pegasus.Client.Modules.CustomMethod
                     });
 
 
-                    string message1 =
+                    string auditMessage =
                         $@"Custom method ""{SelectedMethod.Method.MethodName}"" was signed.";
-                    List<string> msgs = new List<string> { message1, message.Reason, "" };
+                    List<string> msgs = new List<string> { auditMessage, message.Reason, "" };
                     GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.CustomMethodSigned,
                         AuditEventCategory.Signature, AuditEventSeverity.Success,
                         msgs, "", Guid.NewGuid(),
@@ -812,11 +812,11 @@ namespace Pegasus.Client.Modules.CustomMethod
                     return false;
                 }
 
-                var filetype = "invalidguid";
+                var idGuid = "invalidguid";
                 var methodinfo = string.Empty;
                 var author = string.Empty;
                 var creationdate = DateTime.MinValue;
-                List<string> _taglist = null;
+                List<string> tagList = null;
                 var strlen = 37;
                 string signature = null;
 
@@ -830,7 +830,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                     {
                         if (strRead.StartsWith("idguid:"))
                         {
-                            filetype = strRead.Substring(7);
+                            idGuid = strRead.Substring(7);
                         }
                         else if (strRead.StartsWith("custommethodparaminfo:"))
                         {
@@ -841,14 +841,14 @@ namespace Pegasus.Client.Modules.CustomMethod
                         }
                         else if (strRead.StartsWith("author:"))
                         {
-                            if (strRead.Contains(filetype))
+                            if (strRead.Contains(idGuid))
                             {
                                 author = strRead.Substring(7 + strlen);
                             }
                         }
                         else if (strRead.StartsWith("creationdate:"))
                         {
-                            if (strRead.Contains(filetype))
+                            if (strRead.Contains(idGuid))
                             {
                                 var sTime = strRead.Substring(13 + strlen);
 
@@ -859,21 +859,21 @@ namespace Pegasus.Client.Modules.CustomMethod
                         }
                         else if (strRead.StartsWith("tags:"))
                         {
-                            if (strRead.Contains(filetype))
+                            if (strRead.Contains(idGuid))
                             {
-                                _taglist = TypeSerializer.DeserializeFromString<List<string>>(strRead.Substring(5 + strlen));
+                                tagList = TypeSerializer.DeserializeFromString<List<string>>(strRead.Substring(5 + strlen));
                             }
                         }
                         else if (strRead.StartsWith("signature:"))
                         {
-                            if (strRead.Contains(filetype))
+                            if (strRead.Contains(idGuid))
                             {
                                 signature = strRead.Substring(10 + strlen);
                             }
                         }
                         else if (strRead.StartsWith("signatures:"))
                         {
-                            if (strRead.Contains(filetype))
+                            if (strRead.Contains(idGuid))
                             {
                                 string signaturesStr = strRead.Substring(11 + strlen);
                                 _signContext["Signatures"] = TypeSerializer.DeserializeFromString<List<SignatureEntry>>(signaturesStr);
@@ -912,9 +912,9 @@ namespace Pegasus.Client.Modules.CustomMethod
                 {
                     var dictionary = TypeSerializer.DeserializeFromString<Dictionary<string, object>>(methodinfo);
 
-                    if (dictionary.TryGetValue("CustomMethod_Params", out var sets))
+                    if (dictionary.TryGetValue("CustomMethod_Params", out var methodParams))
                     {
-                        importedMethod = TypeSerializer.DeserializeFromString<CustomMethodParametersInfo>(sets.ToString());
+                        importedMethod = TypeSerializer.DeserializeFromString<CustomMethodParametersInfo>(methodParams.ToString());
                     }
 
                     creationdate = DateTime.Now;
@@ -929,7 +929,7 @@ namespace Pegasus.Client.Modules.CustomMethod
                     Method = importedMethod,
                     Author = author,
                     CreationDate = creationdate,
-                    Tags = _taglist
+                    Tags = tagList
                 };
 
                 _signContext["CustomMethod"] = method;
@@ -1042,7 +1042,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             IDialogResult dialogResult = null;
             Application.Current.Dispatcher.RunOnUI(() =>
             {
-                this._dialogService.ShowMethodOverwriteConfirmationDialog(parameters, rel => dialogResult = rel);
+                this._dialogService.ShowMethodOverwriteConfirmationDialog(parameters, result => dialogResult = result);
             });
 
             if (dialogResult?.Result != ButtonResult.OK)
@@ -1175,12 +1175,12 @@ namespace Pegasus.Client.Modules.CustomMethod
             strData = strData + "methodtype:" + method.Method.MethodGroupDataId.ToString() + ":" + methodtype;
             strData += "\r\n";
 
-            var params2 = "custommethodparaminfo:"
+            var strParamInfo = "custommethodparaminfo:"
                          + method.Method.MethodGroupDataId.ToString()
                          + ":"
                          + TypeSerializer.SerializeToString(method.Method);
 
-            strData += params2;
+            strData += strParamInfo;
             strData += "\r\n";
 
             var strAuthor = "author:"
@@ -1274,75 +1274,75 @@ namespace Pegasus.Client.Modules.CustomMethod
 
             using (var sr = new StringReader(text))
             {
-                var strinmap = sr.ReadLine();
+                var strRead = sr.ReadLine();
 
-                while (strinmap != null)
+                while (strRead != null)
                 {
-                    if (strinmap.StartsWith("idguid:"))
+                    if (strRead.StartsWith("idguid:"))
                     {
-                        idGuid = strinmap.Substring(7);
+                        idGuid = strRead.Substring(7);
 
-                        methodData += strinmap;
+                        methodData += strRead;
                     }
 
-                    else if (strinmap.StartsWith("custommethodparaminfo:"))
+                    else if (strRead.StartsWith("custommethodparaminfo:"))
                     {
-                        if (strinmap.Contains(idGuid))
+                        if (strRead.Contains(idGuid))
                         {
                             methodData += "\r\n";
-                            methodData += strinmap;
+                            methodData += strRead;
                         }
                     }
-                    else if (strinmap.StartsWith("author:"))
+                    else if (strRead.StartsWith("author:"))
                     {
-                        if (strinmap.Contains(idGuid))
-                        {
-                            methodData += "\r\n";
-
-                            methodData += strinmap;
-                        }
-                    }
-                    else if (strinmap.StartsWith("creationdate:"))
-                    {
-                        if (strinmap.Contains(idGuid))
+                        if (strRead.Contains(idGuid))
                         {
                             methodData += "\r\n";
 
-                            methodData += strinmap;
+                            methodData += strRead;
                         }
                     }
-                    else if (strinmap.StartsWith("tags:"))
+                    else if (strRead.StartsWith("creationdate:"))
                     {
-                        if (strinmap.Contains(idGuid))
+                        if (strRead.Contains(idGuid))
                         {
                             methodData += "\r\n";
 
-                            methodData += strinmap;
+                            methodData += strRead;
                         }
                     }
-                    else if (strinmap.StartsWith("methodtype:"))
+                    else if (strRead.StartsWith("tags:"))
                     {
-                        if (strinmap.Contains(idGuid))
+                        if (strRead.Contains(idGuid))
                         {
                             methodData += "\r\n";
 
-                            methodData += strinmap;
+                            methodData += strRead;
                         }
                     }
-                    else if (strinmap.StartsWith("signatures:"))
+                    else if (strRead.StartsWith("methodtype:"))
                     {
-                        if (strinmap.Contains(idGuid))
+                        if (strRead.Contains(idGuid))
                         {
                             methodData += "\r\n";
-                            methodData += strinmap;
+
+                            methodData += strRead;
                         }
                     }
-                    else if (strinmap.StartsWith("hash:") && strinmap.Contains(idGuid))
+                    else if (strRead.StartsWith("signatures:"))
                     {
-                        srcHashvalue = strinmap.Substring(5 + 37);
+                        if (strRead.Contains(idGuid))
+                        {
+                            methodData += "\r\n";
+                            methodData += strRead;
+                        }
+                    }
+                    else if (strRead.StartsWith("hash:") && strRead.Contains(idGuid))
+                    {
+                        srcHashvalue = strRead.Substring(5 + 37);
                     }
 
-                    strinmap = sr.ReadLine();
+                    strRead = sr.ReadLine();
                 }
             }
 
@@ -1371,79 +1371,79 @@ namespace Pegasus.Client.Modules.CustomMethod
 
             using (var sr = new StringReader(text))
             {
-                var strinmap = sr.ReadLine();
+                var strRead = sr.ReadLine();
 
-                while (strinmap != null)
+                while (strRead != null)
                 {
-                    if (strinmap.StartsWith("idguid:"))
+                    if (strRead.StartsWith("idguid:"))
                     {
-                        idGuid = strinmap.Substring(7);
+                        idGuid = strRead.Substring(7);
 
-                        methodData += strinmap;
+                        methodData += strRead;
                         methodData += "\r\n";
                     }
 
-                    else if (strinmap.StartsWith("quantmethod:"))
+                    else if (strRead.StartsWith("quantmethod:"))
                     {
-                        if (strinmap.Contains(idGuid))
+                        if (strRead.Contains(idGuid))
                         {
-                            methodData += strinmap;
+                            methodData += strRead;
                             methodData += "\r\n";
                         }
                     }
-                    else if (strinmap.StartsWith("methodtype:"))
+                    else if (strRead.StartsWith("methodtype:"))
                     {
-                        if (strinmap.Contains(idGuid))
+                        if (strRead.Contains(idGuid))
                         {
-                            methodData += strinmap;
+                            methodData += strRead;
                             methodData += "\r\n";
                         }
                     }
-                    else if (strinmap.StartsWith("chemomethodparaminfo:"))
+                    else if (strRead.StartsWith("chemomethodparaminfo:"))
                     {
-                        if (strinmap.Contains(idGuid))
+                        if (strRead.Contains(idGuid))
                         {
-                            methodData += strinmap;
+                            methodData += strRead;
                             methodData += "\r\n";
                         }
                     }
-                    else if (strinmap.StartsWith("author:"))
+                    else if (strRead.StartsWith("author:"))
                     {
-                        if (strinmap.Contains(idGuid))
+                        if (strRead.Contains(idGuid))
                         {
-                            methodData += strinmap;
+                            methodData += strRead;
                             methodData += "\r\n";
                         }
                     }
-                    else if (strinmap.StartsWith("creationdate:"))
+                    else if (strRead.StartsWith("creationdate:"))
                     {
-                        if (strinmap.Contains(idGuid))
+                        if (strRead.Contains(idGuid))
                         {
-                            methodData += strinmap;
+                            methodData += strRead;
                             methodData += "\r\n";
                         }
                     }
-                    else if (strinmap.StartsWith("tags:"))
+                    else if (strRead.StartsWith("tags:"))
                     {
-                        if (strinmap.Contains(idGuid))
+                        if (strRead.Contains(idGuid))
                         {
-                            methodData += strinmap;
+                            methodData += strRead;
                         }
                     }
-                    else if (strinmap.StartsWith("custommethodparaminfo:"))
+                    else if (strRead.StartsWith("custommethodparaminfo:"))
                     {
-                        if (strinmap.Contains(idGuid))
+                        if (strRead.Contains(idGuid))
                         {
-                            methodData += strinmap;
+                            methodData += strRead;
                             methodData += "\r\n";
                         }
                     }
-                    else if (strinmap.StartsWith("hash:") && strinmap.Contains(idGuid))
+                    else if (strRead.StartsWith("hash:") && strRead.Contains(idGuid))
                     {
-                        srcHashvalue = strinmap.Substring(5 + 37);
+                        srcHashvalue = strRead.Substring(5 + 37);
                     }
 
-                    strinmap = sr.ReadLine();
+                    strRead = sr.ReadLine();
                 }
             }
 

@@ -310,9 +310,9 @@ namespace Pegasus.Client.Modules.CustomMethod
             methodGroupData.BaselineCorrection = BaselineCorrection;
             methodGroupData.AutoPathlength = AutoPathlength;
 
-            double tmp;
-            double.TryParse(BaselineWavelength, out tmp);
-            methodGroupData.BaselineWavelength = tmp;
+            double baselineWavelength;
+            double.TryParse(BaselineWavelength, out baselineWavelength);
+            methodGroupData.BaselineWavelength = baselineWavelength;
 
 
             // The same EquationInfo instances go into the list, so the saved method shares them
@@ -326,7 +326,7 @@ namespace Pegasus.Client.Modules.CustomMethod
 
             methodGroupData.FormulaList = formulaList;
 
-            var standard = new List<StandardInfo>();
+            var standards = new List<StandardInfo>();
             foreach (var s in StandardList)
             {
                 // Rows with an empty concentration are dropped. The eight blank placeholder rows
@@ -337,18 +337,18 @@ namespace Pegasus.Client.Modules.CustomMethod
                     {
                         StandardId = s.StandardId
                     };
-                    float result1 = 0;
+                    float standardConcentration = 0;
                     // Parses with the current culture and NumberStyles.Any, so a decimal comma is
                     // accepted where the culture uses one. Text that does not parse is stored as
                     // 0.
-                    float.TryParse(s.StandardConc, NumberStyles.Any, CultureInfo.CurrentCulture, out result1);
-                    si.StandardConcentration = result1;
-                    standard.Add(si);
+                    float.TryParse(s.StandardConc, NumberStyles.Any, CultureInfo.CurrentCulture, out standardConcentration);
+                    si.StandardConcentration = standardConcentration;
+                    standards.Add(si);
                 }
             }
             methodGroupData.IsStandardCurveMethod = true;
             methodGroupData.CurveType = (DataStorage.SharedObjects_S.CurveTypeEnum)CurveType;
-            methodGroupData.StandardList = standard;
+            methodGroupData.StandardList = standards;
 
             // Example: at 340 nm the wavelength choice produces name "A340", equation "A(340)" and
             // units "nm". Otherwise the user's analysis equation is saved as is.
@@ -568,7 +568,7 @@ namespace Pegasus.Client.Modules.CustomMethod
             parameters.Add("MethodList", ExistingMethodDic.Values.ToList());
             parameters.Add("OriginalMethodName", MethodName);
             IDialogResult dialogResult = null;
-            _dialogService.ShowMethodSaveAsDialog(parameters, rel => dialogResult = rel);
+            _dialogService.ShowMethodSaveAsDialog(parameters, result => dialogResult = result);
 
             // dialogResult is read right after the call, so this relies on the dialog calling back
             // before ShowMethodSaveAsDialog returns. No callback counts as cancel.
@@ -991,8 +991,8 @@ namespace Pegasus.Client.Modules.CustomMethod
             {
                 // Cut to 50 characters first, then illegal file name characters are removed, so
                 // the stored name can end up shorter than 50.
-                string s = value.Length > MethodNameDialogViewModelBase.MaxMethodNameLength ? value.Substring(0, MethodNameDialogViewModelBase.MaxMethodNameLength) : value;
-                _methodName = FilePathSanitizer.RemoveIllegalCharFromFileName(s);
+                string name = value.Length > MethodNameDialogViewModelBase.MaxMethodNameLength ? value.Substring(0, MethodNameDialogViewModelBase.MaxMethodNameLength) : value;
+                _methodName = FilePathSanitizer.RemoveIllegalCharFromFileName(name);
                 // True only if something other than whitespace remains after sanitizing.
                 MethodNameSet = !string.IsNullOrEmpty(_methodName?.Trim());
                 // Validates before raising the change, so the error text is already current when

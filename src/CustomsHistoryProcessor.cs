@@ -101,21 +101,21 @@ namespace Pegasus.Client.Modules.CustomMethod
             var standards = CustomRunViewModel.SpectralDataList.Where(x => x.IsStandard).OrderBy(x => x.StandardIndex).ToList();
 
             // Without samples the curve is read from the last standard, which holds them all.
-            var sampleIndex = standards.Last().StandardIndex;
+            var calibrationIndex = standards.Last().StandardIndex;
             if (CustomRunViewModel.SpectralDataList.Any(x => x.IsSample))
             {
                 // The standard to read the curve from is chosen by the first sample's last
                 // calibration index, with negative values treated as 0; where that standard was
                 // deleted, the last one is read.
-                sampleIndex = CustomRunViewModel.SpectralDataList.First(x => x.IsSample).LastCalibrationIndex;
-                if (sampleIndex < 0)
+                calibrationIndex = CustomRunViewModel.SpectralDataList.First(x => x.IsSample).LastCalibrationIndex;
+                if (calibrationIndex < 0)
                 {
-                    sampleIndex = 0;
+                    calibrationIndex = 0;
                 }
             }
 
-            var sampleSpectralData = standards.FirstOrDefault(x => x.StandardIndex == sampleIndex) ?? standards.Last();
-            var result = sampleSpectralData.GetStandardAnalysisResult(sampleSpectralData.QuantResultList, out List<double> customResultDataList, out List<double> absDataList);
+            var calibrationStandard = standards.FirstOrDefault(x => x.StandardIndex == calibrationIndex) ?? standards.Last();
+            var result = calibrationStandard.GetStandardAnalysisResult(calibrationStandard.QuantResultList, out List<double> customResultDataList, out List<double> absDataList);
             if (result.Count == 0)
                 return;
 
@@ -135,7 +135,7 @@ namespace Pegasus.Client.Modules.CustomMethod
 
             // FirstSampleSpectralData must already be set at this point, because its method
             // parameters define the curve equation.
-            EquationHelper.AddStandardVectorData(CurveModel, sampleSpectralData.QuantResultList, FirstSampleSpectralData.MethodParametersInfo);
+            EquationHelper.AddStandardVectorData(CurveModel, calibrationStandard.QuantResultList, FirstSampleSpectralData.MethodParametersInfo);
             EquationHelper.AddStandardScatterPoints(CurveModel, customResultDataList, absDataList);
 
             var datas = new List<object>();

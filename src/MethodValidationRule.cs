@@ -13,9 +13,9 @@ namespace Pegasus.Client.Modules.CustomMethod
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
             // Non-string values and empty text fail to parse and are rejected below.
-            if (int.TryParse(value as string, out int decimalValue))
+            if (int.TryParse(value as string, out int decimalPlaces))
             {
-                if (decimalValue < 0 || decimalValue > 3)
+                if (decimalPlaces < 0 || decimalPlaces > 3)
                 {
                     return new ValidationResult(false, Strings.DecimalPointsMustBe);
                 }
